@@ -1,0 +1,42 @@
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace UnifiedGUI.CustomControl
+{
+    public class CustomListViewItem : ListViewItem
+    {
+        private bool _isClickDeferred = false;
+
+        /// <summary>
+        /// Without this, pressing on one item of a multi-selection would collapse the selection
+        /// before a drag could start.
+        /// </summary>
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            // Defer the click to the mouse up-event, if the item is already selected and Ctrl or shift is not pressed.
+            if (this.IsSelected && Keyboard.Modifiers == ModifierKeys.None)
+            {
+                _isClickDeferred = true;
+                return;
+            }
+            else
+            {
+                _isClickDeferred = false;
+                base.OnMouseLeftButtonDown(e);
+            }
+        }
+
+        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
+        {
+            // Play the deferred click.
+            if (_isClickDeferred && this.IsSelected && Keyboard.Modifiers == ModifierKeys.None)
+            {
+                _isClickDeferred = false;
+                // The press is replayed on release, so a click without a drag still selects only
+                // this item.
+                base.OnMouseLeftButtonDown(e);
+            }
+            base.OnMouseLeftButtonUp(e);
+        }
+    }
+}
