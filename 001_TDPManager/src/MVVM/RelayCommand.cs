@@ -7,7 +7,7 @@ namespace TDPManager.MVVM
     /// <summary>
     /// A command built from delegates. When no predicate is given it is always executable.
     /// </summary>
-    internal class RelayCommand : ICommand
+    public class RelayCommand : ICommand
     {
     #region Fields
         private readonly Action<object> _execute;

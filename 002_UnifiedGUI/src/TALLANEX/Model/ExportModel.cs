@@ -10,7 +10,7 @@ namespace UnifiedGUI.TALLANEX.Model
     /// Holds the export settings: which nodes to send, the content type, the target writer and the
     /// output file name. The constructor sets starting defaults from what the source can offer.
     /// </summary>
-    internal class ExportModel : Framework.PropertyNotifyBase, IExportModel
+    internal class ExportModel : PropertyNotifyBase, IExportModel
     {
         private List<ICADverter> _exportCADverters = new List<ICADverter>();
         private bool _hasHighlighted;
