@@ -18,9 +18,9 @@ namespace TDPManager
     {
         private void ApplicationExit(object sender, ExitEventArgs e)
         {
-            var disposable = MainWindow.DataContext as IDisposable;
+            var disposable = MainWindow?.DataContext as IDisposable;
 
-            disposable.Dispose();
+            disposable?.Dispose();
         }
     }
 }
@@ -35,6 +35,7 @@ namespace TDPManager
         public MainWindow()
         {
             InitializeComponent();
+            DataContext = new ViewModel.MainWindowViewModel();
         }
 
         /// <summary>
@@ -486,8 +487,8 @@ namespace TDPManager.ViewModel
 
             if (bResult == true)
             {
-                // Only the stored file name changes. The notification keeps bindings on FileName
-                // in step.
+                // The package file is moved and the package follows it. The notification keeps
+                // bindings on FileName in step.
                 _model.ActivePackage.FileName = fileName;
 
                 OnPropertyChanged("FileName");

@@ -71,6 +71,7 @@ namespace TDPManager.TDP
                         {
                             if (File.Exists(oldPath))
                                 File.Move(oldPath, _tdpFileName);
+                            _tdp.Rename(_tdpFileName);
                         }
                         catch
                         {
@@ -100,6 +101,7 @@ namespace TDPManager.TDP
                             File.Move(_tdpFileName, newPath);
                         _tdpFileName = newPath;
                         _name = Path.GetFileNameWithoutExtension(_tdpFileName);
+                        _tdp.Rename(_tdpFileName);
                     }
                     catch
                     {
@@ -184,7 +186,7 @@ namespace TDPManager.TDP
 
             foreach (string directory in Directory.EnumerateDirectories(path))
             {
-                if (!AddDirectory(directory, parentName))
+                if (!AddDirectory(directory, parentName.TrimEnd('/')))
                     return false;
             }
             return true;

@@ -72,6 +72,15 @@ namespace TDPManager.TDP
             InitialiseManifest();
         }
 
+        /// <summary>
+        /// Points the archive at a package file that has been moved to newPath. Contents and the
+        /// manifest are kept.
+        /// </summary>
+        public void Rename(string newPath)
+        {
+            _tdpArchive = new ZipToFile(newPath);
+        }
+
         public bool IsRoot(string name)
         {
             return _manifest.IsRoot(name);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Ionic.Zip;
 
 namespace TDPManager.TDP
@@ -320,14 +321,14 @@ namespace TDPManager.TDP
         }
 
         /// <summary>
-        /// Returns the names of entries selected under directoryName. The result is empty when
-        /// nothing matches.
+        /// Returns the names of all entries below directoryName, sub-folders and their contents
+        /// included, but not the directory entry itself. The result is empty when nothing matches.
         /// </summary>
         public string[] GetDirectoryEntries(string directoryName)
         {
             using (var archive = ZipFile.Read(_zipFile))
             {
-                ICollection<ZipEntry> entries = archive.SelectEntries("*.*", directoryName);
+                ICollection<ZipEntry> entries = archive.Entries.Where(e => e.FileName != directoryName && e.FileName.StartsWith(directoryName)).ToList();
 
                 string[] entryNames = new string[entries.Count];
                 int index = 0;
@@ -340,8 +341,8 @@ namespace TDPManager.TDP
         }
 
         /// <summary>
-        /// Contained entries are removed first and the directory entry itself second, all saved in
-        /// one pass.
+        /// Contained entries (all below directoryName) are removed first and the directory entry
+        /// itself second, all saved in one pass.
         /// </summary>
         public void RemoveDirectory(string directoryName)
         {
@@ -351,7 +352,7 @@ namespace TDPManager.TDP
             using (var archive = ZipFile.Read(_zipFile))
             {
                 archive.ZipError += ZipErrorHandler;
-                archive.RemoveSelectedEntries("*.*", directoryName);
+                archive.RemoveEntries(archive.Entries.Where(e => e.FileName != directoryName && e.FileName.StartsWith(directoryName)).ToList());
                 archive.RemoveEntry(directoryName);
                 archive.SaveProgress += SaveProgressHandler;
                 archive.Save();
