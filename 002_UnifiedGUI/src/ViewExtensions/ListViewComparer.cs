@@ -1,6 +1,5 @@
 using System.Collections;
 using System.ComponentModel;
-using UnifiedData;
 
 namespace UnifiedGUI.ViewExtensions
 {

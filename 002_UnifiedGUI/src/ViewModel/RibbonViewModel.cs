@@ -539,11 +539,11 @@ namespace UnifiedGUI.ViewModel
         {
             if (e.Data.GetDataPresent(System.Windows.DataFormats.FileDrop))
             {
-                e.Effects = System.Windows.DragDropEffects.None;
+                e.Effects = System.Windows.DragDropEffects.Copy;
             }
             else
             {
-                e.Effects = System.Windows.DragDropEffects.Copy;
+                e.Effects = System.Windows.DragDropEffects.None;
             }
         }
 

@@ -1,5 +1,8 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
 using System.Windows;
 using System.Windows.Controls;
 using UnifiedGUI.Framework;
@@ -34,4 +37,69 @@ namespace UnifiedGUI.FileBrowser.Model
     }
 
     #endregion Inner Types
+
+    /// <summary>
+    /// The user's external applications, kept in ExternalApps.xml under the user's application data.
+    /// </summary>
+    public class ExternalAppModel : IExternalAppModel
+    {
+        #region Fields
+        private const string FILE_NAME = "ExternalApps.xml";
+        private static ExternalAppModel _instance;
+        private readonly string _fileName;
+        private readonly ObservableCollection<ExtAppItem> _externalApps = new ObservableCollection<ExtAppItem>();
+        #endregion
+
+        #region Constructors
+        /// <summary>
+        /// Loads the stored list; a missing or unreadable file gives an empty list.
+        /// </summary>
+        internal ExternalAppModel(string fileName)
+        {
+            _fileName = fileName;
+            if (File.Exists(_fileName))
+            {
+                try
+                {
+                    using (var stream = File.OpenRead(_fileName))
+                    {
+                        foreach (var item in (ExtAppItem[])new XmlSerializer(typeof(ExtAppItem[])).Deserialize(stream))
+                        {
+                            _externalApps.Add(item);
+                        }
+                    }
+                }
+                catch (System.Exception ex)
+                {
+                    ServiceLocator.Log.Exception("Failed to read the external applications", ex);
+                }
+            }
+        }
+
+        public static ExternalAppModel Instance
+        {
+            get { return _instance ?? (_instance = new ExternalAppModel(Path.Combine(Paths.AppDataPath, FILE_NAME))); }
+        }
+        #endregion
+
+        #region IExternalAppModel
+        public ObservableCollection<ExtAppItem> ExternalApps { get { return _externalApps; } }
+
+        /// <summary>
+        /// Null when no application has the name.
+        /// </summary>
+        public ExtAppItem GetAppFromName(string name)
+        {
+            return _externalApps.FirstOrDefault(app => app.Name == name);
+        }
+        #endregion
+
+        public void Save()
+        {
+            using (var stream = File.Create(_fileName))
+            {
+                new XmlSerializer(typeof(ExtAppItem[])).Serialize(stream, _externalApps.ToArray());
+            }
+        }
+    }
 }
