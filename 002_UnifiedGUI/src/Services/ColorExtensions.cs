@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Windows.Media;
 
 namespace UnifiedGUI.Services
@@ -9,15 +8,12 @@ namespace UnifiedGUI.Services
     public static class ColorExtensions
     {
         /// <summary>
-        /// Red, green and blue from 0 to 1, comma separated: Color.FromRgb(255, 0, 51) gives
-        /// "1,0,0.2".
+        /// Red, green and blue from 0 to 255, comma separated: Color.FromRgb(255, 0, 51) gives
+        /// "255,0,51".
         /// </summary>
         public static string ToCSV(this Color colour)
         {
-            return string.Join(",",
-                (colour.R / 255.0).ToString("0.###", CultureInfo.InvariantCulture),
-                (colour.G / 255.0).ToString("0.###", CultureInfo.InvariantCulture),
-                (colour.B / 255.0).ToString("0.###", CultureInfo.InvariantCulture));
+            return colour.R + "," + colour.G + "," + colour.B;
         }
     }
 }
