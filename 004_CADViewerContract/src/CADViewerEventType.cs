@@ -20,5 +20,13 @@ namespace CADViewerContract
         Opaque = 14,
         BoxZoomCompleted = 15,
         MemoryUsageExceedsThreshold = 16,
+        Pick = 17,
+        Select = 18,
+        Drag = 19,
+        DragBegin = 20,
+        PickPMI = 21,
+        TransPress = 22,
+        RightPickID = 23,
+        RightPIDDeselect = 24,
     }
 }
