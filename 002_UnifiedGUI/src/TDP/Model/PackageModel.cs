@@ -156,7 +156,7 @@ namespace UnifiedGUI.TDP.Model
 
         public bool AddDirectory(string path, string parentName="")
         {
-            // Entry names use "/" separators and end in "/" for folders, e.g. parent "docs/" plus
+            // Entry names use "/" separators and end in "/" for folders, e.g. parent "docs" plus
             // folder "img" gives "docs/img/".
             parentName = (parentName.Length > 0 ? parentName + "/" : "") + Path.GetFileName(path) + "/";
 
@@ -178,8 +178,9 @@ namespace UnifiedGUI.TDP.Model
             // Add sub-directories
             foreach(string subDir in Directory.EnumerateDirectories(path))
             {
-                // Recursion passes the full prefix, so nested folders keep their complete path.
-                if(!AddDirectory(subDir, parentName))
+                // Recursion passes the full prefix without its trailing "/", so nested folders keep
+                // their complete path.
+                if(!AddDirectory(subDir, parentName.TrimEnd('/')))
                 {
                     return false;
                 }

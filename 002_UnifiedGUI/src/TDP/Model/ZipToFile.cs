@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
+using System.Linq;
 
 using Ionic.Zip;
 
@@ -409,9 +410,10 @@ namespace UnifiedGUI.TDP.Model
             string[] names;
             using(var zip = ZipFile.Read(_zipFile))
             {
-                // Selects entries matching the pattern within the given directory of the archive;
-                // an empty directory gives an empty array.
-                ICollection<ZipEntry> c = zip.SelectEntries("*.*", directoryName);
+                // Selects every entry below the given directory, sub-folders and their contents
+                // included, but not the directory entry itself; an empty directory gives an empty
+                // array.
+                ICollection<ZipEntry> c = zip.Entries.Where(e => e.FileName != directoryName && e.FileName.StartsWith(directoryName)).ToList();
 
                 names = new string[c.Count];
                 int index = 0;
@@ -439,9 +441,9 @@ namespace UnifiedGUI.TDP.Model
                 using (var zip = ZipFile.Read(_zipFile))
                 {
                     zip.ZipError += ZipErrorHandler;
-                    // Entries inside the directory are removed first, then the directory entry
-                    // itself.
-                    zip.RemoveSelectedEntries("*.*", directoryName);
+                    // Entries below the directory (all of them) are removed first, then the
+                    // directory entry itself.
+                    zip.RemoveEntries(zip.Entries.Where(e => e.FileName != directoryName && e.FileName.StartsWith(directoryName)).ToList());
                     zip.RemoveEntry(directoryName);
                     zip.SaveProgress += SaveProgressHandler;
                     zip.Save();

@@ -1,7 +1,6 @@
 using System;
 
 using UnifiedGUI.Services;
-using ITDPModel = UnifiedGUI.TDP.Model.ITDPModel;
 using IPackageEntry = UnifiedGUI.TDP.Model.IPackageEntry;
 
 

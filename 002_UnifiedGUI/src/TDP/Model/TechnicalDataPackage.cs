@@ -1,0 +1,251 @@
+using System;
+using System.Collections.ObjectModel;
+using System.IO;
+
+namespace UnifiedGUI.TDP.Model
+{
+    /// <summary>
+    /// A TDP container file: the archive on disk, its listed contents and the manifest of root and
+    /// attached flags.
+    /// </summary>
+    internal class TechnicalDataPackage
+    {
+        /// <summary>
+        /// The manifest is read or rebuilt straight away. Contents load lazily.
+        /// </summary>
+        public TechnicalDataPackage(string packageFile)
+        {
+            _tdpArchive = new ZipToFile(packageFile);
+            InitialiseManifest();
+        }
+
+        /// <summary>
+        /// Content of the package.
+        /// </summary>
+        public ObservableCollection<IPackageEntry> Contents
+        {
+            get
+            {
+                if (!_isContentsInitialised)
+                {
+                    // Lazy load contents on request only:
+                    _isContentsInitialised = true;
+                    // The manifest entry is hidden from the listed contents.
+                    foreach (var entry in _tdpArchive.ListContents())
+                    {
+                        if (entry.FileName != PackageManifest.NAME)
+                        {
+                            _contents.Add(new PackageEntry(entry.FileName, entry.UncompressedSize, entry.LastModified, entry.IsDirectory));
+                        }
+                    }
+                }
+                return _contents;
+            }
+        }
+
+        /// <summary>
+        /// True if the ongoing operation should be cancelled.
+        /// </summary>
+        public bool Cancel
+        {
+            get { return _tdpArchive.Cancel; }
+            set { _tdpArchive.Cancel = value; }
+        }
+
+        /// <summary>
+        /// Reason for the last failing archive operation.
+        /// </summary>
+        public string LastError
+        {
+            get { return _tdpArchive.LastError; }
+        }
+
+        /// <summary>
+        /// Points the archive at a package file that has been moved to newPath. Contents and the
+        /// manifest are kept.
+        /// </summary>
+        public void Rename(string newPath)
+        {
+            _tdpArchive = new ZipToFile(newPath);
+        }
+
+        public bool IsRoot(string name)
+        {
+            return _manifest.IsRoot(name);
+        }
+
+        public bool IsAttached(string name)
+        {
+            return _manifest.IsAttached(name);
+        }
+
+        public bool SetRoot(string name, bool isRoot)
+        {
+            return _manifest.SetRoot(name, isRoot);
+        }
+
+        public bool SetAttached(string name, bool isAttached)
+        {
+            return _manifest.SetAttached(name, isAttached);
+        }
+
+        public bool AddToPackage(string file, string path)
+        {
+            if (!(_tdpArchive as IZipFile).AddEntry(file, path))
+                return false;
+
+            var info = new FileInfo(file);
+            // The name must match the archive entry name, so the manifest and the contents agree.
+            string name = Path.Combine(path, Path.GetFileName(file));
+            // The first entry added to an empty package becomes the root.
+            bool isRoot = Contents.Count == 0;
+
+            _manifest.AddEntry(name, isRoot);
+            Contents.Add(
+                new PackageEntry(name, info.Length, info.LastWriteTime, false));
+            return true;
+        }
+
+        public bool AddDirectory(string directoryName, DateTime modified)
+        {
+            if (!_tdpArchive.AddDirectory(directoryName))
+                return false;
+
+            // Directories go into Contents but get no manifest record.
+            var entry = new PackageEntry(directoryName, 0, modified, true);
+            Contents.Add(entry);
+            return true;
+        }
+
+        /// <summary>
+        /// Extract file to given path.
+        /// </summary>
+        public void ExtractFiles(string path)
+        {
+            _tdpArchive.ExtractFiles(path);
+
+            // The manifest is extracted with everything else. It is deleted afterwards so only
+            // package documents remain.
+            File.Delete(Path.Combine(path, PackageManifest.NAME));
+        }
+
+        /// <param name="entryName">Name of an entry in this TDP.</param>
+        /// <returns>false if the archive could not remove the entry; LastError tells why.</returns>
+        public bool Remove(string entryName)
+        {
+            bool removed;
+
+            // [1] If a directory is being removed, remove contents too:
+            IPackageEntry entry = GetEntryForName(entryName);
+            // A name not in Contents makes entry null, and this line then throws.
+            if (entry.IsDirectory)
+            {
+                // Names are read before removal, because afterwards the archive no longer holds
+                // them.
+                string[] directoryNames = _tdpArchive.GetDirectoryEntries(entryName);
+                removed = _tdpArchive.RemoveDirectory(entryName);
+
+                // Remove subdirectories and files:
+                foreach (string name in directoryNames)
+                {
+                    // Update gui:
+                    Contents.Remove(GetEntryForName(name));
+
+                    // Update manifest:
+                    _manifest.Remove(name);
+                }
+
+                Contents.Remove(GetEntryForName(entryName));
+            }
+            else
+            {
+                // [2] Update gui:
+                Contents.Remove(entry);
+
+                // [3] Update manifest:
+                _manifest.Remove(entryName);
+
+                // [4] Remove entry from TDP:
+                removed = _tdpArchive.RemoveEntry(entryName);
+            }
+            return removed;
+        }
+
+        /// <summary>
+        /// Writes the manifest back into the archive as manifest.xml. It runs on every manifest
+        /// change, and false rejects the change.
+        /// </summary>
+        public bool SaveManifest()
+        {
+            using (var memStream = new MemoryStream())
+            {
+                _manifest.Save(memStream);
+                memStream.Position = 0;
+                return _tdpArchive.UpdateEntry(PackageManifest.NAME, memStream);
+            }
+        }
+
+        private void InitialiseManifest()
+        {
+            // IF manifest exists:
+            if (_tdpArchive.HasEntry(PackageManifest.NAME))
+            {
+                // Attempt extracting it to memory:
+                try
+                {
+                    // Extract manifest to memory stream:
+                    using (var memStream = new MemoryStream())
+                    {
+                        _tdpArchive.ExtractFile(PackageManifest.NAME, memStream);
+                        // Rewound so deserialisation reads from the start.
+                        memStream.Position = 0;
+
+                        // Process manifest:
+                        _manifest = new PackageManifest(memStream);
+                    }
+                }
+                catch
+                {
+                    // A manifest that cannot be read is treated as missing and rebuilt.
+                    _manifest = null;
+                }
+            }
+
+            // IF manifest destroyed or didn't exist:
+            if (_manifest == null)
+            {
+                // Create new manifest:
+                _manifest = new PackageManifest();
+
+                // Add Contents to fresh manifest
+                // (only valid as package is initialised):
+                foreach (var entry in Contents)
+                {
+                    // A rebuilt manifest marks every existing entry as root, directories included.
+                    _manifest.AddEntry(entry.Name, true);
+                }
+            }
+
+            // Subscribed last, so building a new manifest does not write it back.
+            _manifest.ModifiedHandler += SaveManifest;
+        }
+
+        private IPackageEntry GetEntryForName(string entryName)
+        {
+            foreach (var entry in Contents)
+            {
+                if (entry.Name == entryName)
+                {
+                    return entry;
+                }
+            }
+            return null;
+        }
+
+        private IZip _tdpArchive;
+        private IPackageManifest _manifest;
+
+        private bool _isContentsInitialised;
+        private ObservableCollection<IPackageEntry> _contents = new ObservableCollection<IPackageEntry>();
+    }
+}
