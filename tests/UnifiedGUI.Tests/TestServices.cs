@@ -1,0 +1,96 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using UnifiedGUI.Services;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace UnifiedGUI.Tests
+{
+    /// <summary>
+    /// Puts the program's own services into the ServiceLocator once, over a temporary folder, with
+    /// an inline dispatcher and a dialog double in place of the WPF ones.
+    /// </summary>
+    internal static class TestServices
+    {
+        public static readonly string Root = Path.Combine(Path.GetTempPath(), "UnifiedGUI.Tests." + Guid.NewGuid().ToString("N"));
+        public static readonly DialogDouble Dialog = new DialogDouble();
+        private static bool _isSetUp;
+
+        public static void SetUp()
+        {
+            if (_isSetUp)
+            {
+                return;
+            }
+            _isSetUp = true;
+            Directory.CreateDirectory(Root);
+            File.WriteAllText(Path.Combine(Root, "Solrelia.properties"), "Solrelia.CacheDir=" + Path.Combine(Root, "Cache") + "\n");
+
+            ServiceLocator.SetLogService(new FileLogService(Path.Combine(Root, "test.log"), "Tests"));
+            ServiceLocator.SetSolreliaPropsService(new SolreliaPropsService(Path.Combine(Root, "Solrelia.properties")));
+            ServiceLocator.SetPropertyService(new PropertyService(Path.Combine(Root, "user.properties")));
+            ServiceLocator.SetDispatcherService(new InlineDispatcher());
+            ServiceLocator.SetDialogService(Dialog);
+            ServiceLocator.SetStatusService(StatusNotification.Instance);
+            ServiceLocator.SetViewPanelService(ViewPanelEventBroker.Instance);
+            ServiceLocator.SetGeneralService(GeneralService.Instance);
+            ServiceLocator.SetProcessService(ProcessService.Instance);
+            ServiceLocator.SetCacheService(CacheService.CreateInstance(ServiceLocator.SolreliaProps.GetProperty("Solrelia.CacheDir")));
+        }
+
+        /// <summary>A new empty folder under the test root.</summary>
+        public static string NewFolder()
+        {
+            string folder = Path.Combine(Root, Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+    }
+
+    internal class InlineDispatcher : IDispatcher
+    {
+        public bool IsUIThread() { return true; }
+        public void Invoke(Delegate method, params object[] args) { method.DynamicInvoke(args); }
+        public void BeginInvoke(Delegate method, params object[] args) { method.DynamicInvoke(args); }
+    }
+
+    /// <summary>
+    /// Records what the program asks and gives the answers a test sets.
+    /// </summary>
+    internal class DialogDouble : IDialogService
+    {
+        public Func<object, bool?> DialogAnswer = vm => null;
+        public string FileAnswer;
+        public bool YesNoAnswer = true;
+        public object LastDialog;
+        public bool? LastDialogResult;
+        public string LastMessage;
+
+        public void ShowView(object ownerViewModel, object viewModel) { LastDialog = viewModel; }
+        public void CloseView(object viewModel) { }
+        public bool? ShowDialog(object ownerViewModel, object viewModel) { LastDialog = viewModel; return DialogAnswer(viewModel); }
+        public void ShowMessage(object ownerViewModel, string title, string message) { LastMessage = message; }
+        public bool ShowYesNoMessage(object ownerViewModel, string title, string message) { LastMessage = message; return YesNoAnswer; }
+        public bool? ShowYesNoCancelMessage(object ownerViewModel, string title, string message) { LastMessage = message; return YesNoAnswer; }
+        public void ShowErrorMessage(object ownerViewModel, string title, string message) { LastMessage = message; }
+        public void ShowHelp(string keyword = null) { }
+        public bool? ShowProgressDialog(object ownerViewModel, string message, BackgroundWorker worker) { worker.RunWorkerAsync(); return true; }
+        public bool? ShowSaveFileDialog(object ownerViewModel, string title, ref string fileName, string filter = null) { return Answer(ref fileName); }
+        public bool? ShowOpenFileDialog(object ownerViewModel, string title, ref string fileName, string filter = null) { return Answer(ref fileName); }
+        public bool? ShowOpenFileDialog(object ownerViewModel, string title, ref string fileName, bool exists, string filter = null) { return Answer(ref fileName); }
+        public bool? ShowBrowsePathDialog(object ownerViewModel, string title, ref string fileName) { return Answer(ref fileName); }
+        public void SetDialogResult(object viewModel, bool? result) { LastDialog = viewModel; LastDialogResult = result; }
+
+        private bool? Answer(ref string fileName)
+        {
+            if (FileAnswer == null)
+            {
+                return false;
+            }
+            fileName = FileAnswer;
+            return true;
+        }
+    }
+}
