@@ -482,9 +482,8 @@ namespace UnifiedGUI.FileBrowser.Model
                 return @"0 bytes";
             }
 
-            // Integer division happens before the conversion to double, so fractions of a KB are
-            // lost. For example 1536 bytes gives 1 KB. Any size below 1024 bytes is shown as 1 KB.
-            double size = bytes / 1024;
+            // For example 1536 bytes gives 1.50 KB. Any size below 1024 bytes is shown as 1 KB.
+            double size = bytes / 1024.0;
             if (size < 1024)
             {
                 return FormatSizeText(Math.Max(size, 1), @"KB");

@@ -200,7 +200,12 @@ namespace UnifiedGUI.FileBrowser.ViewModel
 		public bool UseCADDSNames
 		{
 			get { return _model.UseCADDSNames; }
-			set { _model.UseCADDSNames = value; }
+			set
+			{
+				_model.UseCADDSNames = value;
+				// The name column header follows this setting.
+				OnPropertyChanged("NameHeader");
+			}
 		}
 
 		/// <summary>
@@ -373,6 +378,16 @@ namespace UnifiedGUI.FileBrowser.ViewModel
 			get { return _model.FileSplitLength; }
 			set { _model.FileSplitLength = value; }
 		}
+
+		/// <summary>
+		/// No other panel sends requests to the file browser, so the args are not used.
+		/// </summary>
+		/// <param name="args">The args to be processed.</param>
+		/// <returns>Always null.</returns>
+		public object ProcessArgs(params object[] args)
+		{
+			return null;
+		}
 		#endregion
 
 		#region Notification Properties
@@ -524,8 +539,8 @@ namespace UnifiedGUI.FileBrowser.ViewModel
 			catch (Exception excp)
 			{
 				// Array parameters are joined with commas so every dropped file is listed in the
-				// error text.
-				string message = (param is string[]) ? string.Join(",", param as string[]) : param.ToString();
+				// error text; a null parameter stands for the selected files.
+				string message = (param is string[] || param == null) ? string.Join(",", (param as string[]) ?? _model.GetSelectedFileNames()) : param.ToString();
                 ServiceLocator.Dialog.ShowErrorMessage(this, "File operation failed", "A problem occurred trying to " + action + " file:\n " + message + "\n\nError: " + excp.Message);
 			}
 		}
