@@ -673,7 +673,7 @@ namespace UnifiedGUI.TALLANEX.Model
                return; // Abort
             }
 
-            if (child != null)
+            if (child is TALLANEXTreeNode)
             {
                ExtractPropertyNames((TALLANEXTreeNode)child);
 

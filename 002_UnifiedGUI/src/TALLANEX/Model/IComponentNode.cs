@@ -181,6 +181,7 @@ namespace UnifiedGUI.TALLANEX.Model
         bool HasStructure();
         bool IsViewed(TALLANEXTreeNode node);
         bool PasteNode(TALLANEXTreeNode node);
+        void SelectFile(string fileName);
         void SetVisibility(IComponentNode node, bool? isSelected);
         void StopLoading();
         void ToggleHighlight(IComponentNode node);

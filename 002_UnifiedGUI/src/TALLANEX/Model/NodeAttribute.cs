@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.ComponentModel;
-using UnifiedGUI.Models;
 using UnifiedGUI.Framework;
 
 namespace UnifiedGUI.TALLANEX.Model

@@ -1,7 +1,5 @@
 using System;
 
-using UnifiedGUI.TALLANEX.Framework;
-
 namespace UnifiedGUI.TALLANEX.Model
 {
     /// <summary>

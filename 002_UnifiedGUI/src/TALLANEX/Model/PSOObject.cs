@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using UnifiedGUI.TALLANEX.Framework;
 
 namespace UnifiedGUI.TALLANEX.Model
 {

@@ -261,7 +261,7 @@ namespace UnifiedGUI.TALLANEX.Model
                 writer.WriteEndElement();
             }
             WriteAttributes(obj.Attributes, writer);
-            writer.WriteEndElement();
+            writer.WriteFullEndElement();
         }
 
         private void WritePSOObject(PSOObject obj, XmlTextWriter writer, List<PSOInstance> instances)
@@ -299,7 +299,7 @@ namespace UnifiedGUI.TALLANEX.Model
                 writer.WriteEndElement();
             }
             WriteAttributes(obj.Attributes, writer);
-            writer.WriteEndElement();
+            writer.WriteFullEndElement();
         }
 
         /// <summary>
@@ -319,11 +319,9 @@ namespace UnifiedGUI.TALLANEX.Model
                     writer.WriteAttributeString("value", attr.Value);
                     if (!string.IsNullOrWhiteSpace(attr.ID))
                     {
-                        // Written as "read-only" while the instance loader reads "read_only", so
-                        // this flag does not round-trip.
                         writer.WriteAttributeString("attr_type", attr.ID);
                     }
-                    if (attr.IsReadOnly) { writer.WriteAttributeString("read-only", Boolean.TrueString); }
+                    if (attr.IsReadOnly) { writer.WriteAttributeString("read_only", Boolean.TrueString); }
                     if (attr.Delimiter != ',') { writer.WriteAttributeString("delim", attr.Delimiter.ToString()); }
                     writer.WriteEndElement();
                 }
@@ -348,7 +346,7 @@ namespace UnifiedGUI.TALLANEX.Model
                 writer.WriteAttributeString("position", transform.ToPositionString());
             }
             WriteAttributes(inst.Attributes, writer);
-            writer.WriteEndElement();
+            writer.WriteFullEndElement();
         }
 
         private void LoadFile(DoWorkEventArgs args)

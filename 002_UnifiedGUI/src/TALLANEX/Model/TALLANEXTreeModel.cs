@@ -129,11 +129,11 @@ namespace UnifiedGUI.TALLANEX.Model
                  {
                      _clearViewerEvent.Set();
                  }
-                 else if (e.Type == CADviewerEventType.NoShaders)
+                 else if (e.Type == CADviewerEventType.Help)
                  {
                      ServiceLocator.Dialog.ShowHelp("CADviewer.htm");
                  }
-                 else if (e.Type == CADviewerEventType.ViewerSettings)
+                 else if (e.Type == CADviewerEventType.Settings)
                  {
                      ServiceLocator.ViewPanel.ShowView(NAME, false, "ViewerSettings");
 
@@ -158,7 +158,7 @@ namespace UnifiedGUI.TALLANEX.Model
                      }
 
                  }
-                 else if (e.Type == CADviewerEventType.BoxZoomCancel)
+                 else if (e.Type == CADviewerEventType.BoxZoomCompleted)
                  {
                      _CADViewer.IsBoxZoom = false;
                  }
@@ -189,7 +189,7 @@ namespace UnifiedGUI.TALLANEX.Model
                                              this.ComponentPercent = 50.0f * (++_componentsProcessed) / _componentTotal;
                                          break;
 
-                                     case CADviewerEventType.LoadFailed:
+                                     case CADviewerEventType.NotLoaded:
                                          node.IsProcessing = false;
                                          node.HasLoadFailed = true;
                                          if (_componentCount > 0)
@@ -229,7 +229,7 @@ namespace UnifiedGUI.TALLANEX.Model
                                          node.IsTransparent = false;
                                          break;
 
-                                     case CADviewerEventType.NodeContextMenu:
+                                     case CADviewerEventType.Properties:
                                          ServiceLocator.ViewPanel.ShowView(NAME, false, node);
                                          break;
 
@@ -1342,6 +1342,18 @@ namespace UnifiedGUI.TALLANEX.Model
          if (nodes.Length > 0)
             nodes[0].BringNodeIntoView();
       }
+      /// <summary>
+      /// Highlight the nodes that come from the specified file.
+      /// </summary>
+      public void SelectFile(string fileName)
+      {
+         if (_TALLANEXTree.Count > 0)
+         {
+            List<TALLANEXTreeNode> nodes = new List<TALLANEXTreeNode>();
+            GetNodesByFile(fileName, _TALLANEXTree[0], nodes);
+            SearchResult(nodes.ToArray());
+         }
+      }
       
       private void Clear()
       {
@@ -1759,6 +1771,23 @@ namespace UnifiedGUI.TALLANEX.Model
             yield return node;
          }
       }
+      /// <summary>
+      /// A node without a file of its own takes its nearest ancestor's, so the search stops at the
+      /// first match on each branch; highlighting a sub-assembly covers its children.
+      /// </summary>
+      private void GetNodesByFile(String fileName, TALLANEXTreeNode node, List<TALLANEXTreeNode> nodes)
+      {
+         if (String.Equals(node.File, fileName, StringComparison.OrdinalIgnoreCase))
+         {
+            nodes.Add(node);
+            return;
+         }
+         foreach (IDXNTreeNode child in node.Children)
+         {
+            if (child is TALLANEXTreeNode)
+               GetNodesByFile(fileName, child as TALLANEXTreeNode, nodes);
+         }
+      }
       private TALLANEXTreeNode GetCutNodeByID(Int32 id)
       {
          if (_cutNode != null && _cutNode.ID == id)
@@ -1827,14 +1856,14 @@ namespace UnifiedGUI.TALLANEX.Model
          }
       }
 
-      private void SetHighlight(TALLANEXTreeNode node)
+      private void SetHighlight(IComponentNode node)
       {
-         if (node.IsSubAssy)
+         if (node is TALLANEXTreeNode && (node as TALLANEXTreeNode).IsSubAssy)
          {
-            foreach (IDXNTreeNode child in node.Children)
+            foreach (IDXNTreeNode child in (node as TALLANEXTreeNode).Children)
             {
                if (child is IComponentNode && (child as IComponentNode).IsHighlighted == false)
-                  SetHighlight(child as TALLANEXTreeNode);
+                  SetHighlight(child as IComponentNode);
             }
          }
          else if (!node.IsHighlighted)

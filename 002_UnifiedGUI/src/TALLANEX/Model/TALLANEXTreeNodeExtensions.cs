@@ -21,7 +21,7 @@ namespace UnifiedGUI.TALLANEX.Model
         {
             // Exporting everything in local space without an ID filter is the same as a plain
             // conversion, so no new objects are built.
-            if (nodeOption == ExportNodeOption.All && !isAssemblySpace && ids == null)
+            if (nodeOption == ExportNodeOption.AllNodes && !isAssemblySpace && ids == null)
             {
                 return ConvertToPSOObject(root);
             }

@@ -31,7 +31,7 @@ namespace UnifiedGUI.TALLANEX.ViewModel
 
 			// Read once here, so IsTALLANEXExport does not follow a licence change while the dialog is
 			// open.
-			_isTALLANEXLicensed = LicenseManager.HasTALLANEXLicense;
+			_isTALLANEXLicensed = Security.LicenseManager.HasTALLANEXLicense;
 		}
 
 		#region IDataErrorInfo implementation

@@ -23,7 +23,7 @@ namespace UnifiedGUI.TALLANEX.ViewModel
 		{
 			_node = node;
 			_instanceNameHelper = instanceNameHelper;
-			this.CanModify = LicenseManager.HasTALLANEXLicense;
+			this.CanModify = Security.LicenseManager.HasTALLANEXLicense;
 			// Editing needs the licence and a parent, so the root node is always read-only.
 			this.CanEdit = this.CanModify && _node.Parent != null;
 
