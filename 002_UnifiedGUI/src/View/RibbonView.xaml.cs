@@ -1,6 +1,6 @@
 using UnifiedGUI.ViewModel;
 using System.Windows.Controls;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using System.Windows;
 
 namespace UnifiedGUI.View

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace UnifiedGUI.View
+{
+    public partial class EventsView : UserControl
+    {
+        public EventsView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace UnifiedGUI.View
+{
+    public partial class InfoView : Window
+    {
+        public InfoView()
+        {
+            InitializeComponent();
+        }
+    }
+}

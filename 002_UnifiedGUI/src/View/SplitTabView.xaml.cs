@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace UnifiedGUI.View
+{
+    public partial class SplitTabView : UserControl
+    {
+        public SplitTabView()
+        {
+            InitializeComponent();
+        }
+    }
+}
