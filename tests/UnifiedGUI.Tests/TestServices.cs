@@ -76,7 +76,18 @@ namespace UnifiedGUI.Tests
         public bool? ShowYesNoCancelMessage(object ownerViewModel, string title, string message) { LastMessage = message; return YesNoAnswer; }
         public void ShowErrorMessage(object ownerViewModel, string title, string message) { LastMessage = message; }
         public void ShowHelp(string keyword = null) { }
-        public bool? ShowProgressDialog(object ownerViewModel, string message, BackgroundWorker worker) { worker.RunWorkerAsync(); return true; }
+        /// <summary>
+        /// Like the modal dialog, returns once the worker has finished: false when it was cancelled.
+        /// </summary>
+        public bool? ShowProgressDialog(object ownerViewModel, string message, BackgroundWorker worker)
+        {
+            var done = new System.Threading.ManualResetEvent(false);
+            bool cancelled = false;
+            worker.RunWorkerCompleted += (s, e) => { cancelled = e.Cancelled; done.Set(); };
+            worker.RunWorkerAsync();
+            done.WaitOne();
+            return !cancelled;
+        }
         public bool? ShowSaveFileDialog(object ownerViewModel, string title, ref string fileName, string filter = null) { return Answer(ref fileName); }
         public bool? ShowOpenFileDialog(object ownerViewModel, string title, ref string fileName, string filter = null) { return Answer(ref fileName); }
         public bool? ShowOpenFileDialog(object ownerViewModel, string title, ref string fileName, bool exists, string filter = null) { return Answer(ref fileName); }
