@@ -8,7 +8,6 @@ using System.Security;
 using System.Windows;
 using System.Windows.Controls;
 using System.Collections.ObjectModel;
-using UnifiedGUI.CADverter.Contract;
 using UnifiedGUI.CADverter.Model;
 using UnifiedGUI.Framework;
 using UnifiedGUI.Services;
@@ -704,7 +703,10 @@ namespace UnifiedGUI.PDMExchange.Model
 						using (FileStream fileStream = new FileStream(ServiceLocator.Cache.GetStructureFile(activity.ID), FileMode.Create, FileAccess.Write))
 							fileStream.Write(fileData, 0, fileData.Length);
 
-						ServiceLocator.ViewPanel.ShowView("Product Structure", true, activity);
+						ServiceLocator.Dispatcher.BeginInvoke(new Action(() =>
+						{
+							ServiceLocator.ViewPanel.ShowView("Product Structure", true, activity);
+						}));
 
 						ServiceLocator.Status.StatusMessage("Ready");
 					}
@@ -1120,22 +1122,19 @@ namespace UnifiedGUI.PDMExchange.Model
 							string parentId = row[@"Parent_Project_id"] as string;
 							IProjectNode parentNode;
 
+							// Each node goes in after the siblings whose names sort before or
+							// equal to its own, so every child list stays ordered by name.
 							if (parentId == null)
 							{
-								newStructure.Children.Add(model);
-								// OrderBy is lazy and its result is discarded, so these calls do
-								// not reorder Children.
-								newStructure.Children.OrderBy(n => n.Name);
+								newStructure.Children.Insert(newStructure.Children.Count(n => n.Name.CompareTo(model.Name) <= 0), model);
 							}
 							else if (allNodes.TryGetValue(parentId, out parentNode))
 							{
-								parentNode.Children.Add(model);
-								parentNode.Children.OrderBy(n => n.Name);
+								parentNode.Children.Insert(parentNode.Children.Count(n => n.Name.CompareTo(model.Name) <= 0), model);
 							}
 							else
 							{
-								newStructure.Children.Add(model);
-								newStructure.Children.OrderBy(n => n.Name);
+								newStructure.Children.Insert(newStructure.Children.Count(n => n.Name.CompareTo(model.Name) <= 0), model);
 							}
 
 							// Dictionary.Add throws on a repeated Project_Id. The exception is

@@ -16,6 +16,7 @@ namespace UnifiedGUI.PDMExchange.Model
     /// its state round-trips through GetSaveData and the string[] constructor.
     /// </summary>
     internal class PDMExchangeStructureActivityModel : ActivityModel,
+        IComponentActivity,
         IStructureActivity,
         IExternalData
     {

@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.ComponentModel;
+using System.Linq;
 using UnifiedGUI.Framework;
 using UnifiedGUI.PDMExchange.Model;
 using UnifiedGUI.ViewModel;
 using UnifiedGUI.Services;
+using UnifiedGUI.ViewExtensions;
 
 namespace UnifiedGUI.PDMExchange.ViewModel
 {
@@ -50,6 +53,131 @@ namespace UnifiedGUI.PDMExchange.ViewModel
                         p => !String.IsNullOrWhiteSpace(Name));
                 }
                 return _OKCommand;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Names the assembly to upload: the dialog shows the project the structure came from and the
+    /// project it goes to, and starts with the model's name.
+    /// </summary>
+    internal class UploadAssemblyViewModel
+    {
+        public UploadAssemblyViewModel(string sourceProject, string targetProject, string name)
+        {
+            SourceProject = sourceProject;
+            TargetProject = targetProject;
+            Name = name;
+        }
+
+        public string SourceProject { get; private set; }
+        public string TargetProject { get; private set; }
+        public string Name { get; set; }
+
+        private RelayCommand _OKCommand;
+        public RelayCommand OKCommand
+        {
+            get
+            {
+                if (_OKCommand == null)
+                {
+                    // The name becomes a file name, so OK stays disabled until it is a valid one.
+                    string errorMsg;
+                    _OKCommand = new RelayCommand(
+                        p => ServiceLocator.Dialog.SetDialogResult(this, true),
+                        p => Paths.IsFileNameValid(Name, out errorMsg));
+                }
+                return _OKCommand;
+            }
+        }
+    }
+
+    /// <summary>
+    /// A project in the tree; its children mirror the sub-projects of its node as the project
+    /// structure is merged.
+    /// </summary>
+    public class ProjectNodeViewModel : PropertyNotifyBase, ITreeItem
+    {
+        readonly IProjectNode _node;
+        readonly ProjectNodeViewModel _parent;
+        readonly ObservableCollection<ProjectNodeViewModel> _children = new ObservableCollection<ProjectNodeViewModel>();
+        bool _isSelected;
+
+        public ProjectNodeViewModel(IProjectNode node, ProjectNodeViewModel parent = null)
+        {
+            _node = node;
+            _parent = parent;
+            foreach (IProjectNode child in node.Children)
+                _children.Add(new ProjectNodeViewModel(child, this));
+            node.Children.CollectionChanged += OnChildrenCollectionChanged;
+        }
+
+        #region Properties
+
+        public IProjectNode Node { get { return _node; } }
+        public string Id { get { return _node.Id; } }
+        public string Name { get { return _node.Name; } }
+        public string Description { get { return _node.Description; } }
+        public bool IsSearchable { get { return _node.IsSearchable; } }
+
+        public ObservableCollection<ProjectNodeViewModel> Children { get { return _children; } }
+
+        public bool IsSelected
+        {
+            get { return _isSelected; }
+            set
+            {
+                if (_isSelected != value)
+                {
+                    _isSelected = value;
+                    OnPropertyChanged("IsSelected");
+                }
+            }
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Walks up the parent chain from the given item; true also when the item is this node.
+        /// </summary>
+        public bool IsAncestorOf(object childItem)
+        {
+            for (ProjectNodeViewModel node = childItem as ProjectNodeViewModel; node != null; node = node._parent)
+            {
+                if (node == this)
+                    return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The model merges the project tree on the dispatcher thread, so the children are
+        /// mirrored here as each change arrives.
+        /// </summary>
+        void OnChildrenCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            switch (e.Action)
+            {
+                case NotifyCollectionChangedAction.Add:
+                    int index = e.NewStartingIndex;
+                    foreach (IProjectNode newItem in e.NewItems)
+                        _children.Insert(index++, new ProjectNodeViewModel(newItem, this));
+                    break;
+                case NotifyCollectionChangedAction.Move:
+                    _children.Move(e.OldStartingIndex, e.NewStartingIndex);
+                    break;
+                case NotifyCollectionChangedAction.Remove:
+                    for (int i = 0; i < e.OldItems.Count; i++)
+                        _children.RemoveAt(e.OldStartingIndex);
+                    break;
+                case NotifyCollectionChangedAction.Replace:
+                    _children[e.NewStartingIndex] = new ProjectNodeViewModel(e.NewItems[0] as IProjectNode, this);
+                    break;
+                case NotifyCollectionChangedAction.Reset:
+                    _children.Clear();
+                    foreach (IProjectNode child in _node.Children)
+                        _children.Add(new ProjectNodeViewModel(child, this));
+                    break;
             }
         }
     }
@@ -256,6 +384,80 @@ namespace UnifiedGUI.PDMExchange.ViewModel
         }
     }
 
+    /// <summary>
+    /// The first search page: the options of the search definition, each chosen and given a value,
+    /// and the command that starts a search with the chosen ones.
+    /// </summary>
+    internal class ShapeSpaceSearchViewModel : PropertyNotifyBase, ISearchPage
+    {
+        readonly ISearchManager _searchManager;
+        readonly ReadOnlyCollection<ISearchOptionEntry> _options;
+        RelayCommand _searchCommand;
+
+        public ShapeSpaceSearchViewModel(ISearchManager searchManager, IList<ISearchOptionEntry> options)
+        {
+            _searchManager = searchManager;
+            _options = new ReadOnlyCollection<ISearchOptionEntry>(options);
+        }
+
+        #region Properties
+
+        public ReadOnlyCollection<ISearchOptionEntry> Options
+        {
+            get { return _options; }
+        }
+
+        /// <summary>
+        /// Searches with the chosen options as name and value pairs; enabled once an option is
+        /// chosen.
+        /// </summary>
+        public RelayCommand SearchCommand
+        {
+            get
+            {
+                return _searchCommand ?? (_searchCommand = new RelayCommand(
+                    p => _searchManager.StartSearch(_options.Where(o => o.IsSelected).Select(o => new string[] { o.Id, o.Value }).ToList()),
+                    p => _options.Any(o => o.IsSelected)));
+            }
+        }
+
+        #endregion
+        #region Public API
+
+        /// <summary>
+        /// Starts the page with no option chosen and no values.
+        /// </summary>
+        public void InitialiseOptions()
+        {
+            foreach (ISearchOptionEntry option in _options)
+            {
+                option.IsSelected = false;
+                option.Value = null;
+            }
+        }
+
+        public void SelectOptions(string[] ids)
+        {
+            foreach (ISearchOptionEntry option in _options.Where(o => ids.Contains(o.Id)))
+                option.IsSelected = true;
+        }
+
+        public void DeselectOptions(string[] ids)
+        {
+            foreach (ISearchOptionEntry option in _options.Where(o => ids.Contains(o.Id)))
+                option.IsSelected = false;
+        }
+
+        /// <summary>
+        /// The options page shows no results.
+        /// </summary>
+        public void SetResults(IList<ISearchItem> items)
+        {
+        }
+
+        #endregion
+    }
+
     internal class SearchViewModel : PropertyNotifyBase, ISearchManager
     {
         readonly PDMExchangeModel _model;
@@ -416,10 +618,11 @@ namespace UnifiedGUI.PDMExchange.ViewModel
         /// </summary>
         public void Reset()
         {
-            if (_pageIndex != 0)
+            if (_pageIndex > 0)
             {
                 _pageIndex = 0;
                 OnPropertyChanged("PageTitle");
+                OnPropertyChanged("CurrentPage");
                 OnPropertyChanged("CanMoveBack");
             }
             if (_pages.Count > 1)
