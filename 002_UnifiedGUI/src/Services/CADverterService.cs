@@ -155,7 +155,7 @@ namespace UnifiedGUI.Services
                                 try
                                 {
                                     fs.Position = 0;
-                                    var header = new string(br.ReadChars(7));
+                                    var header = new string(br.ReadChars(12));
                                     // Unlike the sniffing in GetFileType, this comparison ignores
                                     // case.
                                     if (header.Equals("solvofen gco", StringComparison.OrdinalIgnoreCase))
@@ -255,7 +255,7 @@ namespace UnifiedGUI.Services
                 // before it is used instead. For example "part.prt.12" is classified as ".prt".
                 if (int.TryParse(extension.Substring(1), out var _))
                 {
-                    extension = Path.GetExtension(fileName.Substring(0, fileName.Length - extension.Length));
+                    extension = Path.GetExtension(fileName.Substring(0, fileName.Length - extension.Length)).ToLowerInvariant();
                 }
 
                 switch (extension.Length)
@@ -426,7 +426,7 @@ namespace UnifiedGUI.Services
                             try
                             {
                                 fs.Position = 0;
-                                var header = new string(br.ReadChars(7));
+                                var header = new string(br.ReadChars(12));
                                 // This check is case-sensitive; the StreamReader pass below
                                 // catches "SOLVOFEN GCO" in upper case.
                                 if (header == "solvofen gco")

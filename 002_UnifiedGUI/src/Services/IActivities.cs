@@ -19,6 +19,10 @@ namespace UnifiedGUI.Services
         /// Looks up a finished activity that matches every given argument.
         /// </summary>
         IActivityModel FindCompleted(ActivityType type, string file, string translatorName, string config, string[] options, int parentID);
+        /// <summary>
+        /// The same lookup with no configuration, options or parent.
+        /// </summary>
+        IActivityModel FindCompleted(ActivityType type, string file, string translatorName);
         IActivityModel Get(int id);
         void Remove(IActivityModel activity);
         void RemoveBatch(IActivityModel activity);

@@ -24,11 +24,7 @@ namespace UnifiedGUI.CADverter.Model
             {
                 try
                 {
-                    if (global::System.Windows.Application.Current.Properties["ResetActivityCount"].ToString() == "True")
-                    {
-                        _nextID = 1;
-                        global::System.Windows.Application.Current.Properties["ResetActivityCount"] = "False";
-                    }
+                    ResetActivityCount();
                 }
                 catch { }
 
@@ -39,6 +35,19 @@ namespace UnifiedGUI.CADverter.Model
             }
 
             return nextID;
+        }
+
+        /// <summary>
+        /// Kept apart from GetNextActivityID, so that where the WPF application cannot be loaded
+        /// the failure is ignored like a missing property.
+        /// </summary>
+        private static void ResetActivityCount()
+        {
+            if (global::System.Windows.Application.Current.Properties["ResetActivityCount"].ToString() == "True")
+            {
+                _nextID = 1;
+                global::System.Windows.Application.Current.Properties["ResetActivityCount"] = "False";
+            }
         }
 
         /// <summary>

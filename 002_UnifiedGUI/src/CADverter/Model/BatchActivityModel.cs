@@ -151,11 +151,11 @@ namespace UnifiedGUI.CADverter.Model
 			if (activity.Status == ActivityStatus.Ready)
 			{
 				// Marshal back on to UI thread before updating collections
-				DispatcherService.Instance.BeginInvoke(() => 
+				ServiceLocator.Dispatcher.BeginInvoke(new Action(() => 
 				{
 					_activities.BatchActivities.Remove(activity);
 					_activities.Activities.Add(activity);
-				});
+				}));
 			}
 		}
 

@@ -219,6 +219,11 @@ namespace UnifiedGUI.CADverter.Model
             return null;
         }
 
+        public IActivityModel FindCompleted(ActivityType type, string file, string translatorName)
+        {
+            return FindCompleted(type, file, translatorName, null, null, -1);
+        }
+
         public void Remove(IActivityModel activity)
         {
             // Cached files are cleared only when the activity was actually in the list.

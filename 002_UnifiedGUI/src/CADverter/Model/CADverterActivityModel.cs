@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using UnifiedGUI.CADverter.Structure;
 using UnifiedGUI.CADverter.ViewModel;
 using UnifiedGUI.Services;
 

@@ -124,7 +124,7 @@ namespace UnifiedGUI.CADverter.Model
             return value;
         }
 
-        public void SetEntityMask(string mask)
+        public void SetEntityMask(string mask, IConfigDataItem[] items)
         {
             // SetDefault(0) makes every entity not listed OFF, so the mask becomes an explicit
             // allow-list.
@@ -133,12 +133,12 @@ namespace UnifiedGUI.CADverter.Model
 
             if (mask!=null && mask.Length>0)
             {
-                // Names are stored as given, without trimming or abbreviation, unlike those read
-                // from a file.
+                // Each name is stored as its item's command, the entity code that GetEntityMask and
+                // mask files use.
                 string[] data = mask.Split(',');
                 for (int i=0; i<data.Length; i++)
                 {
-                    _ents.SetValue(data[i],1);
+                    _ents.SetValue(items.First(item => item.Name == data[i]).Command,1);
                 }
             }
         }

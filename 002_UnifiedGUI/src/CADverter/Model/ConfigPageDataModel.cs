@@ -76,7 +76,7 @@ namespace UnifiedGUI.CADverter.Model
             // Bool values are normalised to "True"/"False"; "on", "off" and blank are accepted
             // too. A bad start value throws, while a bad default only logs a warning and is
             // cleared.
-            if (type == OptionType.Logical || type == OptionType.Bool)
+            if (type == OptionType.Flag || type == OptionType.Bool)
             {
                 if (!string.IsNullOrWhiteSpace(_startValue) && !IsBool(ref _startValue))
                 {
@@ -100,7 +100,7 @@ namespace UnifiedGUI.CADverter.Model
             _resetValue = _startValue ?? _defaultValue;
             if (string.IsNullOrWhiteSpace(_resetValue))
             {
-                if (type == OptionType.Logical || type == OptionType.Bool)
+                if (type == OptionType.Flag || type == OptionType.Bool)
                 {
                     _resetValue = "false";
                 }
@@ -527,7 +527,7 @@ namespace UnifiedGUI.CADverter.Model
             {
                 if (config.CanReset)
                 {
-                    model.SetEntityMask(config.Value);
+                    model.SetEntityMask(config.Value, config.Items.ToArray());
                 }
             }
 

@@ -117,13 +117,13 @@ namespace UnifiedGUI.CADverter.Model
       {
         commands = GeneratePSOReadCommands();
       }
-      else if (Status == ActivityStatus.Result)
+      else if (Status == ActivityStatus.Initialising)
       {
         commands = GenerateExportWriteCommands();
       }
       else
       {
-        // Only the Structure and Result states have a command set here.
+        // Only the Structure (read) and Initialising (write) states have a command set here.
         throw new Exception("GetCommands for components must supply name!");
       }
       return commands.ToArray();
@@ -162,7 +162,7 @@ namespace UnifiedGUI.CADverter.Model
       {
         commands.Add("struct_read");
       }
-      else if (_contentType == ExportContentType.BuildingOnly)
+      else if (_contentType == ExportContentType.GeometryOnly)
       {
         commands.Add("no_struct");
       }

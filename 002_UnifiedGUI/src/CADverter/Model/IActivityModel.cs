@@ -125,36 +125,6 @@ namespace UnifiedGUI.CADverter.Model
     }
 
     /// <summary>
-    /// Interface for service logic associated with a CADverter group (read only manager)
-    /// </summary>
-    internal interface IFavouriteGroupsManager
-    {
-        event Action OnFavouriteStateChange;
-
-        event Action OnFavouriteGroupChange;
-
-        ICollection<DirectCADverterGroup> DirectGroups { get; }
-
-        ICollection<DirectCADverterGroup> FavouriteGroups { get; }
-
-        bool IsShowingFavourites { get; set; }
-
-        bool IsFavourite(DirectCADverterGroup translator);
-
-        void SetFavourite(DirectCADverterGroup translator, bool isFavourite);
-    }
-
-    /// <summary>
-    /// Interface for service logic associated with a CADverter group (read only manager)
-    /// </summary>
-    internal interface IReadGroup
-    {
-        string Family { get; }
-        ICADverter ActiveCADverter { get; set; }
-        void Add(ICADverter cadverter);
-    }
-    
-    /// <summary>
     /// Interface for activity models that produce remote output
     /// </summary>
     internal interface IRemoteOutput

@@ -69,10 +69,10 @@ namespace UnifiedGUI.CADverter.ViewModel
             {
                 OnPropertyChanged(e.PropertyName);
 
-                // The deferred refresh is posted to the dispatcher, since a model notification can
-                // arrive off the UI thread.
+                // The refresh is posted to the dispatcher, since a model notification can arrive
+                // off the UI thread.
                 if (e.PropertyName == nameof(_model.HasActivities))
-                    ServiceLocator.Dispatcher.BeginInvoke(new Action(() => { if (_groupView is System.Windows.Media.Visual || _groupView is System.Windows.Media.Media3D.Visual3D) _groupView.DeferRefresh(); }));
+                    ServiceLocator.Dispatcher.BeginInvoke(new Action(() => RefreshGroupView()));
             };
         }
 
@@ -485,6 +485,10 @@ namespace UnifiedGUI.CADverter.ViewModel
             // dispatcher.
             _model.ExecuteBatch(result =>
             {
+                if (UIPropertyData.IsNotifyingBatchResults)
+                {
+                    ServiceLocator.Status.AddNotification(BatchActivityModel.NAME, result ? "The batch translations have completed." : "The batch translations did not complete.", BatchActivityModel.NAME);
+                }
                 ServiceLocator.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     RefreshGroupView();
