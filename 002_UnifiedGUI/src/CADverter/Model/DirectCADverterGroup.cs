@@ -6,10 +6,10 @@ using UnifiedGUI.Services;
 namespace UnifiedGUI.CADverter.Model
 {
     /// <summary>
-    /// The direct translators that write one CAD system, shown as one tile entry. They are split
-    /// into read groups by the CAD family they read, so a dropped file finds its translator by its
-    /// family; the group name is the written system as the translator titles give it ("STEP-&gt;JT"
-    /// gives "JT").
+    /// The direct translators that write one CAD system, shown as one tile entry; a dropped file
+    /// goes to the translator that accepts its CAD family. The read legs of the systems they read
+    /// are kept in read groups by family. The group name is the written system as the translator
+    /// titles give it ("STEP-&gt;JT" gives "JT").
     /// </summary>
     internal class DirectCADverterGroup : PropertyNotifyBase, ICADverterGroup
     {
@@ -89,26 +89,36 @@ namespace UnifiedGUI.CADverter.Model
         {
             _cadverters.Add(cadverter);
 
-            ReadGroup group = FindReadGroup(cadverter.Family);
-            if (group == null)
+            ICADverter readLeg = ServiceLocator.Translators.GetReadLegForName(cadverter.ConfigDefinition.CADSystem);
+            if (readLeg != null)
             {
-                group = new ReadGroup(cadverter.Family);
-                _readGroups.Add(group);
+                ReadGroup group = FindReadGroup(readLeg.Family);
+                if (group == null)
+                {
+                    group = new ReadGroup(readLeg.Family);
+                    _readGroups.Add(group);
+                }
+                if (!group.CADverters.Contains(readLeg))
+                {
+                    group.Add(readLeg);
+                }
             }
-            group.Add(cadverter);
         }
 
         public bool HasCADverter(string readSystem)
         {
-            return FindReadGroup(readSystem) != null;
+            return _cadverters.Exists(c => c.AcceptFamily(readSystem));
         }
 
         /// <summary>
-        /// The active translator of the read group for this family, or null.
+        /// The translator that accepts the family; when several do, the one that reads the system
+        /// of the family's active read leg.
         /// </summary>
         public ICADverter GetCADverter(string readSystem)
         {
-            return FindReadGroup(readSystem)?.ActiveCADverter;
+            ICADverter active = FindReadGroup(readSystem)?.ActiveCADverter;
+            return _cadverters.Find(c => c.AcceptFamily(readSystem) && (active == null || c.ConfigDefinition.CADSystem == active.ConfigDefinition.CADSystem))
+                ?? _cadverters.Find(c => c.AcceptFamily(readSystem));
         }
 
         private ReadGroup FindReadGroup(string family)
