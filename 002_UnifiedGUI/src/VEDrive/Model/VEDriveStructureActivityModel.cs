@@ -7,7 +7,7 @@ using UnifiedGUI.Services;
 
 namespace UnifiedGUI.VEDrive.Model
 {
-    internal class VEDriveStructureActivityModel : ActivityModel, IStructureActivity
+    internal class VEDriveStructureActivityModel : ActivityModel, IStructureActivity, IComponentActivity, IExternalData
     {
         private readonly String _modelName;
         private readonly Int32 _veDriveID;

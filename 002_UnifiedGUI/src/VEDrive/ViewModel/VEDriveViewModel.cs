@@ -4,9 +4,7 @@ using UnifiedGUI.Framework;
 using UnifiedGUI.Model;
 using UnifiedGUI.Services;
 using System.ComponentModel;
-using UnifiedGUI.VEDef;
 using UnifiedGUI.Properties;
-using UnifiedGUI.Utilities;
 using UnifiedGUI.VEDrive.Model;
 using System.Collections.ObjectModel;
 using UnifiedGUI.VEDriveCommon.Model;
@@ -57,8 +55,8 @@ namespace UnifiedGUI.VEDrive.ViewModel
         }
 
         /// <summary>
-        /// Handles a single string verb from the host. Only "GetLoadComponentAction" returns a
-        /// value, and only when signed in; every other case returns null.
+        /// Handles a single string verb from the host. "GetLoadComponentAction" returns a value
+        /// only when signed in, "CanVisualise" always returns a bool; every other case returns null.
         /// </summary>
         public object ProcessArgs(params object[] args)
         {
@@ -71,6 +69,12 @@ namespace UnifiedGUI.VEDrive.ViewModel
                         ServiceLocator.Dialog.ShowMessage(this, "Not Logged In", "Please sign in to VE Drive.");
                     }
                     else return _model.GetLoadComponentAction();
+                }
+                else if (args[0].ToString() == "CanVisualise")
+                {
+                    // Answers for the node being dragged: only the nodes GetDragData offers can be
+                    // viewed.
+                    return this.SelectedPath is VEDriveModelNode || this.SelectedPath is VEDrivePSObjectNode;
                 }
                 else if (args[0].ToString() == "ViewModel")
                 {

@@ -1,8 +1,3 @@
-using ILog = UnifiedGUI.Logging.ILog;
-using LogEntry = UnifiedGUI.Logging.LogEntry;
-
-
-
 namespace UnifiedGUI.VEDriveCommon.Model
 {
     /// <summary>

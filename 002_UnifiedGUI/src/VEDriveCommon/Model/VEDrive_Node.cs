@@ -86,6 +86,20 @@ namespace UnifiedGUI.VEDriveCommon.Model
 
 
 
+   /// <summary>
+   /// Leaf for a model file in a query list (any file type the list does not name otherwise);
+   /// it is viewed in Product Structure and can be dragged to other panels.
+   /// </summary>
+   internal class VEDriveModelNode : VEDriveTreeItem
+   {
+      public VEDriveModelNode(IVEDriveTreeBranch parent, string name)
+         : base(parent, name, "render_wire_frame_3_16.png")
+      {
+      }
+   }
+
+
+
    internal class VEDrivePSObjectNode : VEDriveTreeItem
    {
       public VEDrivePSObjectNode(IVEDriveTreeBranch parent, string name)
@@ -143,6 +157,19 @@ namespace UnifiedGUI.VEDriveCommon.Model
       public override int GetQueryID()
       {
          return _id;
+      }
+   }
+
+
+
+   /// <summary>
+   /// Leaf for a table in a query list; its rows are fetched when the table is viewed.
+   /// </summary>
+   internal class VEDriveTableNode : VEDriveTreeItem
+   {
+      public VEDriveTableNode(IVEDriveTreeBranch parent, string name)
+         : base(parent, name, "table_16.png")
+      {
       }
    }
 
