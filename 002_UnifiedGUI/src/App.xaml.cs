@@ -6,7 +6,6 @@ using UnifiedGUI.CADviewer.View;
 using UnifiedGUI.CADviewer.ViewModel;
 using UnifiedGUI.FileBrowser.Model;
 using UnifiedGUI.Model;
-using UnifiedGUI.Security;
 using UnifiedGUI.Services;
 using UnifiedGUI.View;
 using UnifiedGUI.ViewModel;
@@ -25,7 +24,7 @@ namespace UnifiedGUI
 
             ServiceLocator.CreatePrimaryServices("UnifiedGUI");
             ServiceLocator.CreateDefaultServices();
-            LicenseManager.Initialise(ServiceLocator.Log,
+            Security.LicenseManager.Initialise(ServiceLocator.Log,
                 () => ServiceLocator.Status.AddNotification("Licence", "The TALLANEX licence has been lost.", null));
 
             var dialogs = (DialogService)DialogService.Instance;
@@ -86,7 +85,7 @@ namespace UnifiedGUI
                 return;
             }
             ShutdownService.Instance.Shutdown();
-            LicenseManager.Close();
+            Security.LicenseManager.Close();
             ServiceLocator.Property.Save();
         }
     }
