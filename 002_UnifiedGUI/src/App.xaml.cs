@@ -1,11 +1,27 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
 using System.Windows;
+using UnifiedGUI.CADverter.Model;
+using UnifiedGUI.CADverter.ViewModel;
 using UnifiedGUI.CADviewer.Model;
 using UnifiedGUI.CADviewer.View;
 using UnifiedGUI.CADviewer.ViewModel;
+using UnifiedGUI.Data;
+using UnifiedGUI.DordeRio.Model;
+using UnifiedGUI.DordeRio.ViewModel;
 using UnifiedGUI.FileBrowser.Model;
+using UnifiedGUI.FileBrowser.ViewModel;
 using UnifiedGUI.Model;
+using UnifiedGUI.PDMExchange.Model;
+using UnifiedGUI.PDMExchange.ViewModel;
+using UnifiedGUI.TALLANEX.Model;
+using UnifiedGUI.TALLANEX.ViewModel;
+using UnifiedGUI.TDP.Model;
+using UnifiedGUI.TDP.ViewModel;
+using UnifiedGUI.VEDrive.Model;
+using UnifiedGUI.VEDrive.ViewModel;
 using UnifiedGUI.Services;
 using UnifiedGUI.View;
 using UnifiedGUI.ViewModel;
@@ -18,6 +34,9 @@ namespace UnifiedGUI
     /// </summary>
     public partial class App : Application
     {
+        /// <summary>The property naming the folder of the Technical Data Packages (default: Documents).</summary>
+        private const string TDP_FOLDER = "TDP.Folder";
+
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
@@ -36,9 +55,32 @@ namespace UnifiedGUI
             dialogs.AddViewMapping(typeof(LayoutNameViewModel), typeof(LayoutNameView));
             dialogs.AddViewMapping(typeof(ViewerSettingsViewModel), typeof(ViewerSettingsView));
 
+            // CADverter dialogs
+
+            // File Browser dialogs
+
+            // Technical Data Package dialogs
+
+            // Product Structure dialogs
+
+            // VE Drive dialogs
+
+            // PDM-Exchange dialogs
+
+            // DordeRio Publish dialogs
+
             // Created first, so no notification or background task raised while the panels start
             // is dropped.
             var statusPanel = new StatusPanelViewModel();
+
+            // The translation activities, kept across runs.
+            CADverterActivities.CreateInstance(
+                new TextFileItemStore(Path.Combine(Paths.AppDataPath, "Activities.txt")),
+                new TextFileItemStore(Path.Combine(Paths.AppDataPath, "BatchActivities.txt")));
+            IActivities activities = CADverterActivities.Instance;
+            ITranslators translators = ServiceLocator.Translators;
+            var favourites = new FavouriteGroupsManager(translators);
+            bool hasConfigManager = translators.HasTranslators;
 
             // The viewer plug-in, or null when none is found.
             ICADviewerController viewer = CADviewerController.CreateCADviewerController();
@@ -46,21 +88,62 @@ namespace UnifiedGUI
 
             var panels = new List<KeyValuePair<ISplitPanel, SplitTabLayout.CornerPosition>>
             {
+                Panel(new FileBrowserViewModel(translators.GetFilters()), SplitTabLayout.CornerPosition.NW),
+                Panel(new TALLANEXTreeViewModel(new TALLANEXTreeModel(activities, translators, viewer)), SplitTabLayout.CornerPosition.NW),
+                Panel(new TDPViewModel(new TDPModel(ServiceLocator.Property.Get(TDP_FOLDER, Environment.GetFolderPath(Environment.SpecialFolder.Personal)))), SplitTabLayout.CornerPosition.NW),
+                Panel(new CADverterActivityViewModel(new CADverterActivityModel(activities, translators)), SplitTabLayout.CornerPosition.SW),
+                Panel(new BatchActivityViewModel(new BatchActivityModel(activities, translators)), SplitTabLayout.CornerPosition.SW),
+                Panel(new CADverterLogsViewModel(activities), SplitTabLayout.CornerPosition.SE),
                 Panel(new EventsViewModel(), SplitTabLayout.CornerPosition.SE)
             };
             if (hasViewer)
             {
                 panels.Add(Panel(new CADviewerViewModel(new CADviewerModel(viewer)), SplitTabLayout.CornerPosition.NE));
             }
+            if (hasConfigManager)
+            {
+                panels.Add(Panel(new ConfigManagerViewModel(new ConfigManagerModel(translators), favourites), SplitTabLayout.CornerPosition.SE));
+            }
+
+            // The web-service panels are left out when their service can't be reached.
+            bool hasVEDrive = false;
+            try
+            {
+                var veDrive = new VEDriveClientService(UnifiedGUI.Properties.Settings.Default.UnifiedGUI_VEDriveService_SharePointASMX);
+                panels.Add(Panel(new VEDriveViewModel(new VEDriveModel(activities, veDrive)), SplitTabLayout.CornerPosition.NW));
+                hasVEDrive = true;
+            }
+            catch (Exception ex)
+            {
+                ServiceLocator.Log.Exception("VE Drive is not available", ex);
+            }
+            bool hasPDMExchange = false;
+            try
+            {
+                var pdmExchange = new PDMExchangeClientService();
+                panels.Add(Panel(new PDMExchangeViewModel(new PDMExchangeModel(activities, pdmExchange)), SplitTabLayout.CornerPosition.NW));
+                hasPDMExchange = true;
+            }
+            catch (Exception ex)
+            {
+                ServiceLocator.Log.Exception("PDM-Exchange is not available", ex);
+            }
 
             var window = new MainWindow();
             window.Workspace.DataContext = new SplitTabViewModel(panels.ToArray());
-            var ribbon = new RibbonViewModel(ExternalAppModel.Instance, false, hasViewer, false, false, false, false);
+            var ribbon = new RibbonViewModel(ExternalAppModel.Instance, true, hasViewer, hasVEDrive, hasPDMExchange, true, hasConfigManager);
             ribbon.RequestExit += (s, a) => window.Close();
             window.Ribbon.DataContext = ribbon;
             // Created at start in any case: it sends the stored viewer toggles to the viewer.
             window.Ribbon.CADviewerRibbonTab.DataContext = new CADviewerRibbonTabViewModel(viewer);
             window.SidePanel.DataContext = new SidePanelViewModel();
+            window.SidePanel.CADverterTile.Content = new CADverterTileViewModel(activities, translators, favourites);
+            IWebService publish = WebService.Instance;
+            if (publish != null)
+            {
+                var login = new LoginViewModel(ServiceLocator.Dialog, ServiceLocator.Process, ServiceLocator.Property, publish);
+                window.SidePanel.PublishPanel.Content = new DordeRioViewModel(publish, activities, new FavouriteProcessesManager(ServiceLocator.Property), login);
+            }
             window.StatusPanel.DataContext = statusPanel;
             window.Closing += MainWindowClosing;
 
