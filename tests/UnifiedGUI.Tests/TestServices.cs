@@ -26,6 +26,8 @@ namespace UnifiedGUI.Tests
             }
             _isSetUp = true;
             Directory.CreateDirectory(Root);
+            // The user's application data (Paths.AppDataPath) goes under the test folder too.
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
             File.WriteAllText(Path.Combine(Root, "Solrelia.properties"), "Solrelia.CacheDir=" + Path.Combine(Root, "Cache") + "\n");
 
             ServiceLocator.SetLogService(new FileLogService(Path.Combine(Root, "test.log"), "Tests"));
@@ -38,6 +40,8 @@ namespace UnifiedGUI.Tests
             ServiceLocator.SetGeneralService(GeneralService.Instance);
             ServiceLocator.SetProcessService(ProcessService.Instance);
             ServiceLocator.SetCacheService(CacheService.CreateInstance(ServiceLocator.SolreliaProps.GetProperty("Solrelia.CacheDir")));
+            // The translator definitions and the launcher stand-in are copied beside the tests (Paths.BinPath).
+            ServiceLocator.SetTranslatorsService(UnifiedGUI.CADverter.Model.TranslatorsModel.CreateInstance());
         }
 
         /// <summary>A new empty folder under the test root.</summary>
