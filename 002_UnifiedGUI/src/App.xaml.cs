@@ -64,6 +64,8 @@ namespace UnifiedGUI
             // Product Structure dialogs
 
             // VE Drive dialogs
+            dialogs.AddViewMapping(typeof(AdvancedQueryViewModel), typeof(UnifiedGUI.VEDrive.View.AdvancedQueryView));
+            dialogs.AddViewMapping(typeof(UnifiedGUI.VEDriveCommon.ViewModel.QueryTableViewModel), typeof(UnifiedGUI.VEDriveCommon.View.QueryTableView));
 
             // PDM-Exchange dialogs
 

@@ -233,9 +233,9 @@ namespace UnifiedGUI.VEDriveCommon.Model
          // placeholder in the list.
          Children.Clear();
 
-         // The callback runs on a thread-pool thread; the completion lambda also runs there, not
-         // on the UI thread.
-         _loadQueryList.BeginInvoke(this, r =>
+         // The callback runs on a thread-pool thread; the children it adds arrive through the
+         // dispatcher, so the completion is queued there too and runs after them.
+         _loadQueryList.BeginInvoke(this, r => UnifiedGUI.Services.ServiceLocator.Dispatcher.BeginInvoke(new Action(delegate
          {
             // If nothing was loaded the node collapses again, since an empty branch cannot stay
             // expanded.
@@ -243,7 +243,7 @@ namespace UnifiedGUI.VEDriveCommon.Model
             IsProcessing = false;
             // Raised explicitly because the IsExpanded setter does not notify on its own.
             OnPropertyChanged("IsExpanded");
-         }, null);
+         })), null);
       }
 
       /// <summary>
