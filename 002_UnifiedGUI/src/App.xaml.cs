@@ -15,6 +15,7 @@ using UnifiedGUI.FileBrowser.Model;
 using UnifiedGUI.FileBrowser.ViewModel;
 using UnifiedGUI.Model;
 using UnifiedGUI.PDMExchange.Model;
+using UnifiedGUI.PDMExchange.View;
 using UnifiedGUI.PDMExchange.ViewModel;
 using UnifiedGUI.TALLANEX.Model;
 using UnifiedGUI.TALLANEX.ViewModel;
@@ -66,6 +67,9 @@ namespace UnifiedGUI
             // VE Drive dialogs
 
             // PDM-Exchange dialogs
+            dialogs.AddViewMapping(typeof(CreateProjectViewModel), typeof(CreateProjectView));
+            dialogs.AddViewMapping(typeof(UploadAssemblyViewModel), typeof(UploadAssemblyView));
+            dialogs.AddViewMapping(typeof(BrowserViewModel), typeof(BrowserView));
 
             // DordeRio Publish dialogs
 

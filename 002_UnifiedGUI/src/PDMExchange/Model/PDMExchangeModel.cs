@@ -372,8 +372,9 @@ namespace UnifiedGUI.PDMExchange.Model
 				}
 				string response = _PDMExchangeClient.SendContent(projectId, uploadName, fileData);
 
+				// The service answers a failed upload with a reply starting "Error", shown as it is.
 				if (!string.IsNullOrEmpty(response))
-          ServiceLocator.Status.StatusMessage("File Uploaded: " + uploadName);
+          ServiceLocator.Status.StatusMessage(response.StartsWith("Error", StringComparison.CurrentCultureIgnoreCase) ? response : "File Uploaded: " + uploadName);
       }
       catch (Exception e)
       {
@@ -414,7 +415,7 @@ namespace UnifiedGUI.PDMExchange.Model
 				string response = _PDMExchangeClient.UploadAssembly(originalID, projectId, name + ".psobject", fileData);
 
 				if (!string.IsNullOrEmpty(response))
-					ServiceLocator.Status.StatusMessage("File Uploaded: " + name);
+					ServiceLocator.Status.StatusMessage(response.StartsWith("Error", StringComparison.CurrentCultureIgnoreCase) ? response : "File Uploaded: " + name);
 			}
 			catch (Exception e)
 			{
