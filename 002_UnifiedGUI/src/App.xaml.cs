@@ -12,6 +12,7 @@ using UnifiedGUI.Data;
 using UnifiedGUI.DordeRio.Model;
 using UnifiedGUI.DordeRio.ViewModel;
 using UnifiedGUI.FileBrowser.Model;
+using UnifiedGUI.FileBrowser.View;
 using UnifiedGUI.FileBrowser.ViewModel;
 using UnifiedGUI.Model;
 using UnifiedGUI.PDMExchange.Model;
@@ -58,6 +59,9 @@ namespace UnifiedGUI
             // CADverter dialogs
 
             // File Browser dialogs
+            dialogs.AddViewMapping(typeof(FilePropertiesViewModel), typeof(FilePropertiesView));
+            dialogs.AddViewMapping(typeof(DrivePropertiesViewModel), typeof(DrivePropertiesView));
+            dialogs.AddViewMapping(typeof(ExternalAppViewModel), typeof(ExternalAppView));
 
             // Technical Data Package dialogs
 
@@ -86,9 +90,10 @@ namespace UnifiedGUI
             ICADviewerController viewer = CADviewerController.CreateCADviewerController();
             bool hasViewer = viewer != null;
 
+            var fileBrowser = new FileBrowserViewModel(translators.GetFilters());
             var panels = new List<KeyValuePair<ISplitPanel, SplitTabLayout.CornerPosition>>
             {
-                Panel(new FileBrowserViewModel(translators.GetFilters()), SplitTabLayout.CornerPosition.NW),
+                Panel(fileBrowser, SplitTabLayout.CornerPosition.NW),
                 Panel(new TALLANEXTreeViewModel(new TALLANEXTreeModel(activities, translators, viewer)), SplitTabLayout.CornerPosition.NW),
                 Panel(new TDPViewModel(new TDPModel(ServiceLocator.Property.Get(TDP_FOLDER, Environment.GetFolderPath(Environment.SpecialFolder.Personal)))), SplitTabLayout.CornerPosition.NW),
                 Panel(new CADverterActivityViewModel(new CADverterActivityModel(activities, translators)), SplitTabLayout.CornerPosition.SW),
@@ -137,7 +142,10 @@ namespace UnifiedGUI
             // Created at start in any case: it sends the stored viewer toggles to the viewer.
             window.Ribbon.CADviewerRibbonTab.DataContext = new CADviewerRibbonTabViewModel(viewer);
             window.SidePanel.DataContext = new SidePanelViewModel();
-            window.SidePanel.CADverterTile.Content = new CADverterTileViewModel(activities, translators, favourites);
+            var cadverterTile = new CADverterTileViewModel(activities, translators, favourites);
+            // The direct translators as menus of the File Browser's files.
+            cadverterTile.ConfigureMenuItems(fileBrowser);
+            window.SidePanel.CADverterTile.Content = cadverterTile;
             IWebService publish = WebService.Instance;
             if (publish != null)
             {

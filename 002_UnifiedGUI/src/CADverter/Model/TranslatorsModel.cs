@@ -135,7 +135,7 @@ namespace UnifiedGUI.CADverter.Model
         }
 
         /// <summary>
-        /// Open-file dialog filters of the read legs, "STEP,stp,step" giving "STEP|*.stp;*.step".
+        /// File Browser filters of the read legs, "STEP,stp,step" giving "STEP,*.stp;*.step".
         /// </summary>
         public string[] GetFilters()
         {
@@ -146,7 +146,7 @@ namespace UnifiedGUI.CADverter.Model
                 if (!string.IsNullOrEmpty(filter))
                 {
                     string[] list = filter.Split(',');
-                    filters.Add(list[0] + "|" + string.Join(";", list.Skip(1).Select(e => e.StartsWith("_") ? e : "*." + e)));
+                    filters.Add(list[0] + "," + string.Join(";", list.Skip(1).Select(e => e.StartsWith("_") ? e : "*." + e)));
                 }
             }
             return filters.ToArray();

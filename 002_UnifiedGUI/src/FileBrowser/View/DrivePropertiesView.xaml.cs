@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace UnifiedGUI.FileBrowser.View
+{
+    public partial class DrivePropertiesView : Window
+    {
+        public DrivePropertiesView()
+        {
+            InitializeComponent();
+        }
+    }
+}
