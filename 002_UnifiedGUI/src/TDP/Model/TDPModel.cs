@@ -108,7 +108,7 @@ namespace UnifiedGUI.TDP.Model
 
         public void Copy(PackageModel package, string fileName)
         {
-            File.Copy(package.FileName, fileName);
+            File.Copy(package.FileName, fileName, true);
         }
 
         public bool DeletePackage(PackageModel package)
