@@ -17,6 +17,7 @@ using UnifiedGUI.Model;
 using UnifiedGUI.PDMExchange.Model;
 using UnifiedGUI.PDMExchange.ViewModel;
 using UnifiedGUI.TALLANEX.Model;
+using UnifiedGUI.TALLANEX.View;
 using UnifiedGUI.TALLANEX.ViewModel;
 using UnifiedGUI.TDP.Model;
 using UnifiedGUI.TDP.ViewModel;
@@ -62,6 +63,10 @@ namespace UnifiedGUI
             // Technical Data Package dialogs
 
             // Product Structure dialogs
+            dialogs.AddViewMapping(typeof(FindDialogViewModel), typeof(FindDialogView));
+            dialogs.AddViewMapping(typeof(ExportViewModel), typeof(ExportView));
+            dialogs.AddViewMapping(typeof(NodePropertiesViewModel), typeof(NodePropertiesView));
+            dialogs.AddViewMapping(typeof(AttributeArrayViewModel), typeof(AttributeArrayView));
 
             // VE Drive dialogs
 

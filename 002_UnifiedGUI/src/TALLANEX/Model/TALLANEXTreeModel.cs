@@ -1228,6 +1228,7 @@ namespace UnifiedGUI.TALLANEX.Model
                if (_translators.GetReadLegForName(activity.System) == null)
                {
                   error = "You do not have a translator that can read this file (Format=" + CADverterService.GetFileCADFamily(activity.System) + ")";
+                  IsLoadingStructure = false;
                   return false;
                }
                // The returned activity is kept as LoadingActivity, so StopLoading can kill it if

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -16,6 +18,11 @@ namespace UnifiedGUI.TALLANEX.View
         /// The node under the cursor during a drag. Only one node has IsDragOver set at a time.
         /// </summary>
         IDXNTreeNode _dragOverNode;
+
+        /// <summary>
+        /// The loaded item of each node that listens for its node asking to be brought into view.
+        /// </summary>
+        readonly Dictionary<ComponentNode, TreeViewItem> _items = new Dictionary<ComponentNode, TreeViewItem>();
 
         public TALLANEXTreeView()
         {
@@ -98,6 +105,55 @@ namespace UnifiedGUI.TALLANEX.View
                     (DataContext as TALLANEXTreeViewModel).NodeClicked(e.NewValue, Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl));
                 e.Handled = true;
             }
+        }
+
+        void TreeViewItem_Loaded(object sender, RoutedEventArgs e)
+        {
+            ComponentNode node = (sender as TreeViewItem).DataContext as ComponentNode;
+            if (node != null && !_items.ContainsKey(node))
+            {
+                _items.Add(node, sender as TreeViewItem);
+                node.BringIntoView += Node_BringIntoView;
+            }
+        }
+
+        void TreeViewItem_Unloaded(object sender, RoutedEventArgs e)
+        {
+            ComponentNode node = (sender as TreeViewItem).DataContext as ComponentNode;
+            if (node != null && _items.Remove(node))
+                node.BringIntoView -= Node_BringIntoView;
+        }
+
+        /// <summary>
+        /// A node may ask from a pool thread (a viewer event or a retry), so the item is reached
+        /// on the view's thread.
+        /// </summary>
+        void Node_BringIntoView(object sender, RoutedEventArgs e)
+        {
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                TreeViewItem item;
+                if (_items.TryGetValue(sender as ComponentNode, out item))
+                    item.BringIntoView();
+            }));
+        }
+
+        /// <summary>
+        /// Files dropped on the toolbar's Select target highlight the nodes that come from them;
+        /// handled here so the panel does not take them as a file to view.
+        /// </summary>
+        void SelectDragOverHandler(object sender, DragEventArgs e)
+        {
+            e.Effects = e.Data.GetDataPresent(DataFormats.FileDrop) ? DragDropEffects.Copy : DragDropEffects.None;
+            e.Handled = true;
+        }
+
+        void SelectDropHandler(object sender, DragEventArgs e)
+        {
+            string[] files = e.Data.GetData(DataFormats.FileDrop) as string[];
+            if (files != null)
+                (DataContext as TALLANEXTreeViewModel).SelectCommand.Execute(files);
+            e.Handled = true;
         }
 
         /// <summary>

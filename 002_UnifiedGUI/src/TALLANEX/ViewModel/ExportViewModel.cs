@@ -115,7 +115,7 @@ namespace UnifiedGUI.TALLANEX.ViewModel
 				_model.IsGeometryOnly = value;
 				// The structure option depends on the content choice, so it is re-raised after
 				// each content change.
-				OnPropertyChanged("HasStructure");
+				OnPropertyChanged("IsExportingStructure");
 			}
 		}
 
@@ -128,7 +128,7 @@ namespace UnifiedGUI.TALLANEX.ViewModel
 			set
 			{
 				_model.IsStructureOnly = value;
-				OnPropertyChanged("HasStructure");
+				OnPropertyChanged("IsExportingStructure");
 			}
 		}
 
@@ -141,7 +141,7 @@ namespace UnifiedGUI.TALLANEX.ViewModel
 			set
 			{
 				_model.IsGeometryAndStructure = value;
-				OnPropertyChanged("HasStructure");
+				OnPropertyChanged("IsExportingStructure");
 			}
 		}
 

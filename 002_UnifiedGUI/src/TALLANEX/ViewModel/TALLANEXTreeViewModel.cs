@@ -38,6 +38,7 @@ namespace UnifiedGUI.TALLANEX.ViewModel
         private RelayCommand _openCommand;
         private RelayCommand _propertiesCommand;
         private RelayCommand _centreCommand;
+        private RelayCommand _visibilityCommand;
         private RelayCommand _stopCommand;
         private RelayCommand _selectCommand;
         private RelayCommand _xrCommand;
@@ -633,6 +634,24 @@ namespace UnifiedGUI.TALLANEX.ViewModel
             }
         }
 
+        /// <summary>
+        /// Run by a node's visible check box, which shows IsVisible one way: the model shows or
+        /// hides the node and its children in the viewer and sets IsVisible. A shown or mixed
+        /// node is hidden by a click, a hidden one shown.
+        /// </summary>
+        public ICommand VisibilityCommand
+        {
+            get
+            {
+                if (_visibilityCommand == null)
+                {
+                    _visibilityCommand = new RelayCommand(param => _model.SetVisibility(param as IComponentNode, (param as IComponentNode).IsVisible == false));
+                }
+
+                return _visibilityCommand;
+            }
+        }
+
         public ICommand SelectCommand
         {
             get
@@ -760,9 +779,7 @@ namespace UnifiedGUI.TALLANEX.ViewModel
             {
                 if (source is IComponentNode)
                 {
-                    // A non-TALLANEXTreeNode IComponentNode that is not loaded would make this cast
-                    // null and throw.
-                    if ((source as IComponentNode).IsLoadedInViewer || (source as TALLANEXTreeNode).IsSubAssy)
+                    if ((source as IComponentNode).IsLoadedInViewer || (source is TALLANEXTreeNode && (source as TALLANEXTreeNode).IsSubAssy))
                     {
                         bool isHighlighted = true;
                         if (!isControlPressed)
