@@ -19,6 +19,7 @@ using UnifiedGUI.PDMExchange.Model;
 using UnifiedGUI.PDMExchange.View;
 using UnifiedGUI.PDMExchange.ViewModel;
 using UnifiedGUI.TALLANEX.Model;
+using UnifiedGUI.TALLANEX.View;
 using UnifiedGUI.TALLANEX.ViewModel;
 using UnifiedGUI.TDP.Model;
 using UnifiedGUI.TDP.ViewModel;
@@ -67,6 +68,10 @@ namespace UnifiedGUI
             // Technical Data Package dialogs
 
             // Product Structure dialogs
+            dialogs.AddViewMapping(typeof(FindDialogViewModel), typeof(FindDialogView));
+            dialogs.AddViewMapping(typeof(ExportViewModel), typeof(ExportView));
+            dialogs.AddViewMapping(typeof(NodePropertiesViewModel), typeof(NodePropertiesView));
+            dialogs.AddViewMapping(typeof(AttributeArrayViewModel), typeof(AttributeArrayView));
 
             // VE Drive dialogs
             dialogs.AddViewMapping(typeof(AdvancedQueryViewModel), typeof(UnifiedGUI.VEDrive.View.AdvancedQueryView));
