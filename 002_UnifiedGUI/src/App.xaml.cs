@@ -59,6 +59,18 @@ namespace UnifiedGUI
             dialogs.AddViewMapping(typeof(ViewerSettingsViewModel), typeof(ViewerSettingsView));
 
             // CADverter dialogs
+            dialogs.AddViewMapping(typeof(ConfirmTranslationViewModel), typeof(CADverter.View.ConfirmTranslationView));
+            dialogs.AddViewMapping(typeof(CADverterOptionsViewModel), typeof(CADverter.View.CADverterOptionsView));
+            dialogs.AddViewMapping(typeof(ActivityPropertiesViewModel), typeof(CADverter.View.ActivityPropertiesView));
+            dialogs.AddViewMapping(typeof(AuditTrailViewModel), typeof(CADverter.View.AuditTrailView));
+            dialogs.AddViewMapping(typeof(ConfigWizardViewModel), typeof(CADverter.View.ConfigWizardView));
+            dialogs.AddViewMapping(typeof(OptionMenuViewModel), typeof(CADverter.View.OptionMenuView));
+            dialogs.AddViewMapping(typeof(SearchPathsViewModel), typeof(CADverter.View.SearchPathsView));
+            dialogs.AddViewMapping(typeof(MaskLayersViewModel), typeof(CADverter.View.MaskLayersView));
+            dialogs.AddViewMapping(typeof(ConfigFileListViewModel), typeof(CADverter.View.ConfigFileListView));
+            dialogs.AddViewMapping(typeof(ConfigTemplateListViewModel), typeof(CADverter.View.ConfigTemplateListView));
+            dialogs.AddViewMapping(typeof(ConfigXMLSelectionViewModel), typeof(CADverter.View.ConfigXMLSelectionView));
+            dialogs.AddViewMapping(typeof(CatiaFileViewModel), typeof(CADverter.View.CatiaFileView));
 
             // File Browser dialogs
             dialogs.AddViewMapping(typeof(FilePropertiesViewModel), typeof(FilePropertiesView));
