@@ -77,8 +77,6 @@ namespace UnifiedGUI
             dialogs.AddViewMapping(typeof(DrivePropertiesViewModel), typeof(DrivePropertiesView));
             dialogs.AddViewMapping(typeof(ExternalAppViewModel), typeof(ExternalAppView));
 
-            // Technical Data Package dialogs
-
             // Product Structure dialogs
             dialogs.AddViewMapping(typeof(FindDialogViewModel), typeof(FindDialogView));
             dialogs.AddViewMapping(typeof(ExportViewModel), typeof(ExportView));
@@ -93,8 +91,6 @@ namespace UnifiedGUI
             dialogs.AddViewMapping(typeof(CreateProjectViewModel), typeof(CreateProjectView));
             dialogs.AddViewMapping(typeof(UploadAssemblyViewModel), typeof(UploadAssemblyView));
             dialogs.AddViewMapping(typeof(BrowserViewModel), typeof(BrowserView));
-
-            // DordeRio Publish dialogs
 
             // Created first, so no notification or background task raised while the panels start
             // is dropped.
