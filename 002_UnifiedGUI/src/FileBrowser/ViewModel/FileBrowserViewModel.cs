@@ -38,6 +38,7 @@ namespace UnifiedGUI.FileBrowser.ViewModel
 			// raised elsewhere in the application reach this panel.
 			SharedCommands.DropCommand.RegisterCommand(DropCommand);
 			SharedCommands.RunCommand.RegisterCommand(RunCommand);
+			SharedCommands.LaunchXR.RegisterCommand(XRCommand);
 
 			// Desktop nodes start expanded so the folder tree shows its first level on load.
 			foreach (SpecialFolderModel item in _model.Desktop)
