@@ -1,6 +1,6 @@
 // Stand-in for the DordeRio Publish conversion service (WCF, basicHttpBinding) that UnifiedGUI
-// calls: answers its SOAP 1.1 messages, converts submitted files by copying them (or by running a
-// given command) and keeps each job in <data>/dorderio/jobs/<guid>.
+// calls: answers its SOAP 1.1 messages, converts submitted files with the translator launcher
+// stand-in (cad_run) and keeps each job in <data>/dorderio/jobs/<guid>.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -21,14 +21,14 @@ namespace ServiceStandIn
 
         private readonly StandInServer _server;
         private readonly string _root;
-        private readonly string _convertCommand;
+        private readonly string _launcher;
         private readonly Dictionary<string, string> _sessions = new Dictionary<string, string>();
 
-        public DordeRioStandIn(StandInServer server, string convertCommand)
+        public DordeRioStandIn(StandInServer server, string launcher)
         {
             _server = server;
             _root = Path.Combine(server.DataFolder, "dorderio");
-            _convertCommand = convertCommand;
+            _launcher = launcher ?? Path.Combine(Path.GetDirectoryName(typeof(DordeRioStandIn).Assembly.Location), "cad_run.cmd");
             Directory.CreateDirectory(Path.Combine(_root, "jobs"));
         }
 
@@ -57,11 +57,6 @@ namespace ServiceStandIn
             var request = call.Element("request");
             switch (call.Operation)
             {
-                case "RefreshCookie":
-                    lock (_sessions) _sessions.Remove(token);
-                    NewSession(call, user);
-                    call.Reply(Ns, true);
-                    break;
                 case "Logout":
                     lock (_sessions) _sessions.Remove(token);
                     call.Reply(Ns, (object)null);
@@ -78,36 +73,14 @@ namespace ServiceStandIn
                         processes.Rows.Add(process[0], process[1], process[2]);
                     call.Reply(Ns, processes);
                     break;
-                case "GetConfigNamesForProcess":
-                    var configs = new DataTable("Configs");
-                    configs.Columns.Add("ConfigName");
-                    foreach (string config in Configs(call.Text("processName")))
-                        configs.Rows.Add(config);
-                    call.Reply(Ns, configs);
-                    break;
-                case "GetSubmittedJobInfo":
-                    var jobs = new DataTable("Jobs");
-                    foreach (string column in new[] { "ConversionGuid", "ProcessName", "ConfigName", "FileName", "Submitted", "Status" })
-                        jobs.Columns.Add(column);
-                    foreach (string folder in Directory.GetDirectories(Path.Combine(_root, "jobs")))
-                    {
-                        string[] job = File.ReadAllLines(Path.Combine(folder, "job.txt"));
-                        if (job[0] == user)
-                            jobs.Rows.Add(Path.GetFileName(folder), job[1], job[2], job[3], job[4], Status(folder) ?? "Converting");
-                    }
-                    call.Reply(Ns, jobs);
-                    break;
                 case "SubmitConversionRequest":
-                    Submit(call, user, call.Text("ProcessName", request), call.Text("ConfigName", request), call.Text("FileName", request), call.Bytes("FileData", request));
+                    Submit(call, user, call.Text("ProcessName", request), call.Text("FileName", request), call.Bytes("FileData", request));
                     break;
                 case "GetConversionStatus":
                     string jobFolder = JobFolder(user, call.Text("ConversionGuid", request));
                     string status = Status(jobFolder);
                     string[] outputs = status == null ? new string[0] : Directory.GetFiles(Path.Combine(jobFolder, "output")).Select(Path.GetFileName).OrderBy(f => f).ToArray();
                     ReplyContract(call, "IsComplete", status != null, "OutputFiles", outputs, "Status", status ?? "Converting");
-                    break;
-                case "GetOutputDirectory":
-                    call.Reply(Ns, Path.Combine(JobFolder(user, call.Text("conversionGuid")), "output"));
                     break;
                 case "DownloadFile":
                     string name = StandInServer.FileName(call.Text("FileName", request));
@@ -136,20 +109,14 @@ namespace ServiceStandIn
         }
 
         /// <summary>
-        /// processes.txt: "Name|DisplayName|Description|Config1,Config2" a line.
+        /// processes.txt: "Name|DisplayName|Description" a line.
         /// </summary>
         private IEnumerable<string[]> Processes()
         {
             string file = Path.Combine(_root, "processes.txt");
             if (!File.Exists(file))
                 return new string[0][];
-            return File.ReadAllLines(file).Where(l => l.Trim().Length > 0 && !l.StartsWith("#")).Select(l => (l + "|||").Split('|'));
-        }
-
-        private IEnumerable<string> Configs(string processName)
-        {
-            var process = Processes().FirstOrDefault(p => p[0] == processName);
-            return process == null ? new string[0] : process[3].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(c => c.Trim());
+            return File.ReadAllLines(file).Where(l => l.Trim().Length > 0 && !l.StartsWith("#")).Select(l => (l + "||").Split('|'));
         }
 
         private string JobFolder(string user, string guid)
@@ -170,11 +137,10 @@ namespace ServiceStandIn
             return File.Exists(file) ? File.ReadAllText(file) : null;
         }
 
-        private void Submit(SoapCall call, string user, string processName, string configName, string fileName, byte[] data)
+        private void Submit(SoapCall call, string user, string processName, string fileName, byte[] data)
         {
             string name = StandInServer.FileName(fileName);
             string error = !Processes().Any(p => p[0] == processName) ? "Unknown process: " + processName
-                : !string.IsNullOrEmpty(configName) && !Configs(processName).Contains(configName) ? "Unknown configuration: " + configName
                 : name.Length == 0 || data == null ? "No file was sent"
                 : null;
             if (error != null)
@@ -189,34 +155,28 @@ namespace ServiceStandIn
             Directory.CreateDirectory(Path.Combine(folder, "output"));
             string input = Path.Combine(folder, "input", name);
             File.WriteAllBytes(input, data);
-            File.WriteAllLines(Path.Combine(folder, "job.txt"), new[] { user, processName, configName ?? "", name, DateTime.Now.ToString("s") });
-            ThreadPool.QueueUserWorkItem(_ => Convert(folder, processName, configName ?? "", input));
+            File.WriteAllLines(Path.Combine(folder, "job.txt"), new[] { user, processName, name, DateTime.Now.ToString("s") });
+            ThreadPool.QueueUserWorkItem(_ => Convert(folder, processName, input));
             ReplyContract(call, "ConversionGuid", id, "Message", "Submitted " + name + " to " + processName, "Success", true);
         }
 
         /// <summary>
-        /// Without a command the input is copied to an output named for the process
-        /// ("process_file"); with one, the command runs as: command "process" "config" "input" "outputFolder".
+        /// Runs the translator launcher stand-in as CADverter does, the process as the translator:
+        /// cad_run "process" -i "input" -o "output/process_file" confirm 0 progress_file "progress.txt".
+        /// Its exit code 1 (Success) completes the job.
         /// </summary>
-        private void Convert(string folder, string processName, string configName, string input)
+        private void Convert(string folder, string processName, string input)
         {
-            string output = Path.Combine(folder, "output");
+            string output = Path.Combine(folder, "output", processName + "_" + Path.GetFileName(input));
             string status;
             try
             {
-                if (_convertCommand == null)
+                var start = new ProcessStartInfo(_launcher, string.Format("\"{0}\" -i \"{1}\" -o \"{2}\" confirm 0 progress_file \"{3}\"",
+                    processName, input, output, Path.Combine(folder, "progress.txt"))) { UseShellExecute = false };
+                using (var process = Process.Start(start))
                 {
-                    File.Copy(input, Path.Combine(output, processName + "_" + Path.GetFileName(input)));
-                    status = "Complete";
-                }
-                else
-                {
-                    var start = new ProcessStartInfo(_convertCommand, string.Format("\"{0}\" \"{1}\" \"{2}\" \"{3}\"", processName, configName, input, output)) { UseShellExecute = false };
-                    using (var process = Process.Start(start))
-                    {
-                        process.WaitForExit();
-                        status = process.ExitCode == 0 ? "Complete" : "Failed (exit code " + process.ExitCode + ")";
-                    }
+                    process.WaitForExit();
+                    status = process.ExitCode == 1 ? "Complete" : "Failed (exit code " + process.ExitCode + ")";
                 }
             }
             catch (Exception ex)

@@ -121,16 +121,6 @@ namespace ServiceStandIn
                             Directory.Delete(doomed.Folder, true);
                         call.Reply(Ns, doomed == null ? "Error: unknown project " + call.Text("projectId") : doomed.Id);
                         break;
-                    case "DeleteFile":
-                        call.Reply(Ns, DeleteFile(call.Text("projectId"), call.Text("fileName")));
-                        break;
-                    case "ShapeSpaceFunctionList":
-                        var functions = new DataTable("Functions");
-                        functions.Columns.Add("Name");
-                        foreach (string name in new[] { "filter", "findsimilars", "findduplicates" })
-                            functions.Rows.Add(name);
-                        call.Reply(Ns, functions);
-                        break;
                     case "ShapeSpaceFunctionParameterInfo":
                         call.Reply(Ns, ParameterInfo(call.Text("functionName")));
                         break;
@@ -141,12 +131,6 @@ namespace ServiceStandIn
                             foreach (XmlElement pair in list.ChildNodes.OfType<XmlElement>())
                                 options.Add(new KeyValuePair<string, string>(call.Text("Key", pair), call.Text("Value", pair)));
                         call.Reply(Ns, RunFunction(call.Text("projectId"), call.Text("functionName"), options));
-                        break;
-                    case "ShapeSpaceRunRawCommand":
-                        // "function key=value key=value ..."
-                        string[] words = (call.Text("command") ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                        call.Reply(Ns, RunFunction(call.Text("projectId"), words.FirstOrDefault(),
-                            words.Skip(1).Select(w => w.Split(new[] { '=' }, 2)).Select(kv => new KeyValuePair<string, string>(kv[0], kv.Length > 1 ? kv[1] : "")).ToList()));
                         break;
                     default:
                         call.Fault("Unknown operation: " + call.Operation);
@@ -373,16 +357,6 @@ namespace ServiceStandIn
             return FileId(project, name);
         }
 
-        private string DeleteFile(string projectId, string fileName)
-        {
-            var project = FindOrNull(projectId);
-            string path = project == null ? null : Path.Combine(project.Folder, StandInServer.FileName(fileName));
-            if (path == null || !File.Exists(path) || Path.GetFileName(path).StartsWith("."))
-                return "Error: no such file " + fileName;
-            File.Delete(path);
-            return FileId(project, Path.GetFileName(path));
-        }
-
         #endregion
 
         #region Shape search
@@ -407,9 +381,6 @@ namespace ServiceStandIn
                 case "findsimilars":
                     table.Rows.Add("uri", "File", "The file to compare with", "", "", false, "");
                     table.Rows.Add("profile", "Profile", "What makes files similar", "type", "", true, "type, size");
-                    break;
-                case "findduplicates":
-                    table.Rows.Add("uri", "File", "The file to compare with", "", "", false, "");
                     break;
                 default:
                     throw new Exception("Unknown function: " + function);

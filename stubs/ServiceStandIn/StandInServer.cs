@@ -27,14 +27,14 @@ namespace ServiceStandIn
         private readonly PDMExchangeStandIn _pdmExchange;
         private readonly DordeRioStandIn _dordeRio;
 
-        private StandInServer(int port, string dataFolder, string convertCommand)
+        private StandInServer(int port, string dataFolder, string launcher)
         {
             Port = port;
             DataFolder = Path.GetFullPath(dataFolder);
             Directory.CreateDirectory(DataFolder);
             _veDrive = new VEDriveStandIn(this);
             _pdmExchange = new PDMExchangeStandIn(this);
-            _dordeRio = new DordeRioStandIn(this, convertCommand);
+            _dordeRio = new DordeRioStandIn(this, launcher);
         }
 
         public int Port { get; private set; }
@@ -47,9 +47,9 @@ namespace ServiceStandIn
 
         /// <summary>
         /// Starts listening on 127.0.0.1. Port 0 picks a free port (see <see cref="Port"/>).
-        /// convertCommand, when given, is run for each conversion request instead of copying.
+        /// launcher, when given, converts the Publish jobs in place of cad_run.cmd beside the server.
         /// </summary>
-        public static StandInServer Start(int port, string dataFolder, string convertCommand = null)
+        public static StandInServer Start(int port, string dataFolder, string launcher = null)
         {
             if (port == 0)
             {
@@ -58,7 +58,7 @@ namespace ServiceStandIn
                 port = ((IPEndPoint)probe.LocalEndpoint).Port;
                 probe.Stop();
             }
-            var server = new StandInServer(port, dataFolder, convertCommand);
+            var server = new StandInServer(port, dataFolder, launcher);
             server._listener.Prefixes.Add(server.BaseUrl);
             server._listener.Start();
             new Thread(server.Listen) { IsBackground = true, Name = "ServiceStandIn" }.Start();
