@@ -21,7 +21,7 @@ namespace UnifiedGUI.Tests
     /// </summary>
     public class CADverterTests
     {
-        private const string STEP = "ISO-10303-21;\nHEADER;\nFILE_SCHEMA(('AUTOMOTIVE_DESIGN { 1 0 10303 214 1 1 1 1 }'));\nENDSEC;\nDATA;\nENDSEC;\nEND-ISO-10303-21;\n";
+        internal const string STEP = "ISO-10303-21;\nHEADER;\nFILE_SCHEMA(('AUTOMOTIVE_DESIGN { 1 0 10303 214 1 1 1 1 }'));\nENDSEC;\nDATA;\nENDSEC;\nEND-ISO-10303-21;\n";
 
         public CADverterTests()
         {
@@ -402,7 +402,7 @@ namespace UnifiedGUI.Tests
         /// <summary>
         /// A new activity list over its two stores in the folder.
         /// </summary>
-        private static IActivities NewActivities(string folder)
+        internal static IActivities NewActivities(string folder)
         {
             CADverterActivities.ClearInstanceForUnitTesting();
             CADverterActivities.CreateInstance(new TextFileItemStore(Path.Combine(folder, "Activities.txt")), new TextFileItemStore(Path.Combine(folder, "BatchActivities.txt")));
@@ -436,7 +436,7 @@ namespace UnifiedGUI.Tests
             }
         }
 
-        private static void WaitFor(Func<bool> condition)
+        internal static void WaitFor(Func<bool> condition)
         {
             var watch = Stopwatch.StartNew();
             while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(30))

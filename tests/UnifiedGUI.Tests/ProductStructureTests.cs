@@ -242,6 +242,50 @@ namespace UnifiedGUI.Tests
         }
 
         /// <summary>
+        /// A CAD file viewed in the panel is read and its structure file written into the cache,
+        /// where the panel loads it; viewing it again uses the finished read.
+        /// </summary>
+        [Fact]
+        public void AViewedFileIsReadIntoAStructureThatLoads()
+        {
+            string folder = TestServices.NewFolder();
+            IActivities activities = CADverterTests.NewActivities(folder);
+            string step = Path.Combine(folder, "pump.step");
+            File.WriteAllText(step, CADverterTests.STEP);
+            ICADverter read = ServiceLocator.Translators.GetReadLegForFile(step);
+            var done = new ManualResetEvent(false);
+
+            var activity = new CADverterTranslationModel(activities, read, null, step).ReadStructure((s, e) => done.Set());
+
+            Assert.True(done.WaitOne(30000));
+            Assert.Equal(CADverterResult.Success, ((IStructureActivity)activity).FullReadResult);
+            Load(ServiceLocator.Cache.GetStructureFile(activity.ID), new NameHelper(), new NameHelper());
+            Assert.Same(activity, new CADverterTranslationModel(activities, read, null, step).ReadStructure(null));
+        }
+
+        /// <summary>
+        /// The export runs through CADverter: the structure is read by the PSO reader, then written
+        /// by the chosen writer into the export file.
+        /// </summary>
+        [Fact]
+        public void AStructureIsExportedThroughTheChosenWriter()
+        {
+            string folder = TestServices.NewFolder();
+            IActivities activities = CADverterTests.NewActivities(folder);
+            string structure = Path.Combine(folder, "pump.xml");
+            File.WriteAllText(structure, SAMPLE);
+            string export = Path.Combine(folder, "pump.stp");
+            ICADverter writer = ServiceLocator.Translators.WriteLegs.Single(w => w.ConfigDefinition.CADSystem == "STEP");
+
+            new CADverterTranslationModel(activities, ServiceLocator.Translators.GetPSORead(), writer, structure).ExportStructure(export, 1, ExportContentType.GeometryAndStructure, false);
+
+            var activity = activities.Activities.Single();
+            CADverterTests.WaitFor(() => activity.Status == ActivityStatus.Ready);
+            Assert.Equal(CADverterResult.Success, activity.Result);
+            Assert.Equal(SAMPLE, File.ReadAllText(export));
+        }
+
+        /// <summary>
         /// The export choices of a full assembly (the real ExportModel takes a tree node, which can't
         /// load here), with the shipped writers.
         /// </summary>
