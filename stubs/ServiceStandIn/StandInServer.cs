@@ -60,6 +60,12 @@ namespace ServiceStandIn
             }
             var server = new StandInServer(port, dataFolder, launcher);
             server._listener.Prefixes.Add(server.BaseUrl);
+            // On Windows the VE Drive client signs in with real Windows (Negotiate) credentials,
+            // which the listener checks itself; elsewhere it sends NegotiateClientStandIn's token.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                server._listener.AuthenticationSchemeSelectorDelegate = request =>
+                    request.Url.AbsolutePath.EndsWith("sharepointtestservice.asmx", StringComparison.OrdinalIgnoreCase)
+                        ? AuthenticationSchemes.Negotiate : AuthenticationSchemes.Anonymous;
             server._listener.Start();
             new Thread(server.Listen) { IsBackground = true, Name = "ServiceStandIn" }.Start();
             return server;
@@ -171,6 +177,7 @@ namespace ServiceStandIn
         public XmlElement Body { get; private set; }
         public HttpListenerRequest Request { get { return _context.Request; } }
         public HttpListenerResponse Response { get { return _context.Response; } }
+        public System.Security.Principal.IPrincipal User { get { return _context.User; } }
 
         public static SoapCall Read(HttpListenerContext context)
         {

@@ -102,11 +102,14 @@ namespace ServiceStandIn
         }
 
         /// <summary>
-        /// Windows (Negotiate) sign-in as the stand-in sees it: "Negotiate " + base64("name:password"),
-        /// the token that NegotiateClientStandIn sends (Mono has no Negotiate client of its own).
+        /// Windows (Negotiate) sign-in: on Windows the listener has checked the user's Windows
+        /// account; elsewhere the stand-in sees "Negotiate " + base64("name:password"), the token
+        /// that NegotiateClientStandIn sends (Mono has no Negotiate client of its own).
         /// </summary>
         private string SignedInUser(SoapCall call)
         {
+            if (call.User != null && call.User.Identity.IsAuthenticated)
+                return call.User.Identity.Name;
             string header = call.Request.Headers["Authorization"];
             if (header == null || !header.StartsWith("Negotiate ", StringComparison.OrdinalIgnoreCase))
                 return null;
