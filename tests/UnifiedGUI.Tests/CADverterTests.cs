@@ -10,6 +10,7 @@ using Ionic.Zip;
 using UnifiedGUI.CADverter.Model;
 using UnifiedGUI.CADverter.ViewModel;
 using UnifiedGUI.Data;
+using UnifiedGUI.Model;
 using UnifiedGUI.Services;
 using Xunit;
 
@@ -106,6 +107,23 @@ namespace UnifiedGUI.Tests
             Assert.Equal(CADverterResult.Success, activity.Result);
             Assert.Equal(Path.Combine(folder, "gear.jt"), activity.OutputFileName);
             Assert.Equal(STEP, File.ReadAllText(activity.OutputFileName));
+        }
+
+        /// <summary>
+        /// Files given together through the File Browser's menu give one batch notice, as a drop does.
+        /// </summary>
+        [Fact]
+        public void MenuShowsTheBatchNoticeOnceForAllItsFiles()
+        {
+            string folder = TestServices.NewFolder();
+            int notices = 0;
+            var group = new FavouriteGroupsManager(ServiceLocator.Translators).DirectGroups.Single(g => g.Name == "JT");
+            var menu = new ExternalMenuClass(NewActivities(folder), ServiceLocator.Translators, translation => notices += UIPropertyData.IsShowingBatchMessage ? 1 : 0, group);
+
+            menu.Execute(new[] { "a", "b", "c" }.Select(name => Write(folder, name + ".step", STEP)).ToArray());
+
+            Assert.Equal(1, notices);
+            Assert.True(UIPropertyData.IsShowingBatchMessage);
         }
 
         [Fact]
@@ -295,7 +313,8 @@ namespace UnifiedGUI.Tests
         #region Configuration
 
         /// <summary>
-        /// The Configuration Manager panel's option set jobs, on the shipped definitions.
+        /// The Configuration Manager panel's option set jobs, on the shipped definitions; a renamed
+        /// active set is still active at the next start.
         /// </summary>
         [Fact]
         public void OptionSetsAreCreatedActivatedCopiedGeneratedAndDeleted()
@@ -313,6 +332,8 @@ namespace UnifiedGUI.Tests
             Assert.True(File.Exists(Path.Combine(Paths.UserConfigPath, created.Name + ".xml")));
             manager.ActivateCommand.Execute(null);
             Assert.Same(created, direct.ActiveConfig);
+            created.Name += " renamed";
+            Assert.Equal(created.Name, TranslatorsModel.CreateInstance().GetDirectTranslator("STEP", "JT").ActiveConfig.Name);
 
             manager.CopyCommand.Execute(null);
             Assert.Equal(created.Name + " - Copy", manager.SelectedConfiguration.Name);

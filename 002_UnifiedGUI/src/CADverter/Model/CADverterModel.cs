@@ -13,7 +13,7 @@ namespace UnifiedGUI.CADverter.Model
     /// </summary>
     internal class CADverterModel : PropertyNotifyBase, ICADverter
     {
-        private const string ACTIVE_CONFIG = "CADverter.Config.";
+        internal const string ACTIVE_CONFIG = "CADverter.Config.";
 
         private readonly string _cadverter;
         private readonly string _executable;

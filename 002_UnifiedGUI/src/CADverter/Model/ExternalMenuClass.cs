@@ -1,5 +1,6 @@
 using System;
 using UnifiedGUI.FileBrowser.Model;
+using UnifiedGUI.Model;
 using UnifiedGUI.Services;
 
 namespace UnifiedGUI.CADverter.Model
@@ -55,6 +56,8 @@ namespace UnifiedGUI.CADverter.Model
         /// </summary>
         public void Execute(string[] files)
         {
+            //While batch mode is on we only want to see 1 success dialog for the processing
+            var isShowingBatchMessage = UIPropertyData.IsShowingBatchMessage;
             foreach (var file in files)
             {
                 try
@@ -65,6 +68,7 @@ namespace UnifiedGUI.CADverter.Model
                         if (translator != null)
                         {
                             _onTranslation(new CADverterTranslationModel(_activities, null, translator, file));
+                            UIPropertyData.IsShowingBatchMessage = false;
                             break;
                         }
                     }
@@ -74,6 +78,8 @@ namespace UnifiedGUI.CADverter.Model
                     ServiceLocator.Log.Exception("Failed to process translation", ex);
                 }
             }
+            //put back the dialog mode where it was
+            UIPropertyData.IsShowingBatchMessage = isShowingBatchMessage;
         }
     }
 }

@@ -152,6 +152,8 @@ namespace UnifiedGUI.CADverter.Model
                         File.Move(_fileName, newName);
                         _fileName = newName;
                     }
+                    if (IsActive)
+                        ServiceLocator.Property.Set(CADverterModel.ACTIVE_CONFIG + _cadverter, _name);
                     OnPropertyChanged(nameof(Name));
                 }
             }
