@@ -492,11 +492,15 @@ namespace TDPManager.ViewModel
 
                         // If the root was deleted, set the first remaining entry as root
                         if (bIsRootEntry == true
-                            && _model.ActiveContents.Count > 0)
+                            && _model.ActivePackage.Contents.Count > 0)
                         {
                             // Example: if the root at index 2 of [A, B, Root] is deleted, A at
                             // index 0 becomes the root. If nothing remains, no root is set.
-                            _model.ActiveContents[0].IsRoot = true;
+                            // The package's own Contents are read, not the rows whose removal is
+                            // still queued; setting the package again rebuilds the rows from the
+                            // manifest, so the grid shows the new root.
+                            _model.ActivePackage.SetRoot(_model.ActivePackage.Contents[0].Name, true);
+                            _model.ActivePackage = _model.ActivePackage;
                         }
                     }
                     finally

@@ -230,10 +230,15 @@ namespace TDPManager.Tests
             model.ActivePackage.Name = "r";
             model.AddFileToContents(MakeFile("b.txt"));
             Assert.Equal(new[] { "a.txt", "b.txt", PackageManifest.NAME }, EntryNames(Path.Combine(_dir, "r.tdp")));
+
+            // Save As onto a file that exists replaces it.
+            string taken = MakeFile("taken.tdp", "old");
+            model.ActivePackage.FileName = taken;
+            Assert.Equal(new[] { "a.txt", "b.txt", PackageManifest.NAME }, EntryNames(taken));
         }
 
         [Fact]
-        public void Publish_CopiesPackageIntoPublishFolder()
+        public void Publish_CopiesPackageIntoPublishFolderAlsoAfterItWasEmptiedAndFilledAgain()
         {
             string publishDir = Directory.CreateDirectory(Path.Combine(_dir, "publish")).FullName;
             Environment.SetEnvironmentVariable("TDP_PUBLISH_PATH", publishDir);
@@ -241,10 +246,15 @@ namespace TDPManager.Tests
             {
                 var model = NewModel();
                 model.AddFileToContents(MakeFile("a.txt"));
+                model.DeleteEntry(model.ActiveContents[0]);
+                model.AddFileToContents(MakeFile("b.txt"));
 
                 Assert.True(model.IsPublishMode);
                 Assert.Equal("", model.PublishContents());
                 Assert.Equal(File.ReadAllBytes(model.ActivePackage.FileName), File.ReadAllBytes(Path.Combine(publishDir, "p.tdp")));
+                // Save As moves it as well.
+                model.ActivePackage.FileName = Path.Combine(_dir, "s.tdp");
+                Assert.Equal(new[] { "b.txt", PackageManifest.NAME }, EntryNames(Path.Combine(_dir, "s.tdp")));
             }
             finally
             {

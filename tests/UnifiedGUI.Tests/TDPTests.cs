@@ -109,7 +109,7 @@ namespace UnifiedGUI.Tests
         }
 
         [Fact]
-        public void RemovingAFolderTakesAllBelowItAndRemovingTheLastEntryDeletesTheFile()
+        public void RemovingAFolderTakesAllBelowItAndRemovingTheLastEntryDeletesTheFileUntilTheNextAdd()
         {
             var model = NewModel();
             model.AddFileToContents(MakeFile("a.txt"));
@@ -125,7 +125,8 @@ namespace UnifiedGUI.Tests
             Assert.True(model.DeleteEntry(model.ActiveContents[0]));
             Assert.Empty(model.ActiveContents);
             Assert.False(File.Exists(file));
-            Assert.Null(model.ActivePackage.FileName);
+            model.AddFileToContents(MakeFile("b.txt"));
+            Assert.Equal(new[] { "b.txt", PackageManifest.NAME }, EntryNames(model.ActivePackage.FileName));
         }
 
         [Fact]

@@ -94,9 +94,11 @@ namespace TDPManager.TDP
 
                 if (_tdpFileName != newPath)
                 {
-                    // If the move fails, nothing is changed and no error is reported.
+                    // A confirmed target is replaced: it is removed before the move. If the move
+                    // fails, nothing else is changed and no error is reported.
                     try
                     {
+                        File.Delete(newPath);
                         if (File.Exists(_tdpFileName))
                             File.Move(_tdpFileName, newPath);
                         _tdpFileName = newPath;
@@ -203,8 +205,8 @@ namespace TDPManager.TDP
         }
 
         /// <summary>
-        /// When the last entry is gone, the package file itself is deleted and FileName becomes
-        /// null.
+        /// When the last entry is gone, the package file itself is deleted. FileName keeps its
+        /// path, so the next add writes the file there again.
         /// </summary>
         public void Remove(string entryName)
         {
@@ -253,7 +255,6 @@ namespace TDPManager.TDP
         private void RemoveFile()
         {
             File.Delete(_tdpFileName);
-            _tdpFileName = null;
         }
     }
 }

@@ -9,8 +9,8 @@ using UnifiedGUI.Framework;
 namespace UnifiedGUI.TDP.Model
 {
     /// <summary>
-    /// Wraps one package file on disk; FileName becomes null after the last entry is removed and
-    /// the file is deleted.
+    /// Wraps one package file on disk; the file is deleted after the last entry is removed, and
+    /// FileName keeps its path for the next add.
     /// </summary>
     internal class PackageModel : PropertyNotifyBase
     {
@@ -247,7 +247,6 @@ namespace UnifiedGUI.TDP.Model
         private void RemoveFile()
         {
             File.Delete(_tdpFileName);
-            _tdpFileName = null;
         }
     }
 }
