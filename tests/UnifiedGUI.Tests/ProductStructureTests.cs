@@ -80,6 +80,8 @@ namespace UnifiedGUI.Tests
             root.AttachFile(@"C:\docs\bolt.txt");
             Instance(root, "bolt_2").SetPosition("30,0,0");
             Instance(root, "bolt_2").Attributes.Add(new PSOAttribute("11", "Notes", "a|b", null, null, "|"));
+            root.Attributes.Add(new PSOAttribute("16", "Loads", "1|2", null, "True", "|"));
+            Instance(root, "bolt_1").Child.Attributes.Add(new PSOAttribute("15", "Sizes", "1.5|2.5", null, null, "|"));
             Assert.True(TestServices.Dialog.ShowProgressDialog(null, "Saving", new StructureFile(file, root).GetSaveWorker()));
             Assert.Equal(SAMPLE, File.ReadAllText(file + ".bak"));
 
@@ -92,8 +94,8 @@ namespace UnifiedGUI.Tests
             Assert.False(objectNames.IsNameShared("Body"));
             Assert.Equal(@"C:\cad\pump.asm", reloaded.File);
             Assert.Equal(new[] { @"C:\docs\pump.pdf", @"C:\docs\bolt.txt" }, reloaded.AttachedFiles);
-            Assert.Equal("Acme", reloaded.Attributes.Single().Value);
-            Assert.Equal(AttributeType.Char, Instance(reloaded, "bolt_1").Child.Attributes.Single().DataType);
+            Assert.Equal("Acme", reloaded.Attributes.First().Value);
+            Assert.Equal(AttributeType.Char, Instance(reloaded, "bolt_1").Child.Attributes.First().DataType);
             Assert.Equal(new double[] { 0, 1, 0, -1, 0, 0, 0, 0, 1, 10, 0, 0 }, Instance(reloaded, "bolt_1").Transform);
             Assert.Equal(30, Instance(reloaded, "bolt_2").Transform[9]);
 
@@ -101,6 +103,10 @@ namespace UnifiedGUI.Tests
             Assert.Equal(new object[] { AttributeType.Ints, "5;10;15", ';', true }, new object[] { torques.DataType, torques.Value, torques.Delimiter, torques.IsReadOnly });
             var notes = Instance(reloaded, "bolt_2").Attributes.Single();
             Assert.Equal(new object[] { AttributeType.Strings, "a|b", '|' }, new object[] { notes.DataType, notes.Value, notes.Delimiter });
+            // Design and object attributes keep theirs too.
+            var loads = reloaded.Attributes.Last();
+            var sizes = Instance(reloaded, "bolt_2").Child.Attributes.Last();
+            Assert.Equal(new object[] { true, "", "" }, new object[] { loads.IsReadOnly, new NodeAttribute(loads).Error, new NodeAttribute(sizes).Error });
         }
 
         [Fact]

@@ -223,7 +223,7 @@ namespace UnifiedGUI.TALLANEX.Model
                _cancelBuild = false;
                _buildPropertyListEvent.Reset();
 
-               ThreadPool.QueueUserWorkItem(t => BuildPropertyList());
+               ThreadPool.QueueUserWorkItem(t => BuildPropertyList(root));
             }
          }
       }
@@ -585,7 +585,7 @@ namespace UnifiedGUI.TALLANEX.Model
       /// Runs on a thread-pool thread; the event is always set in finally so SetRoot can wait on
       /// it.
       /// </summary>
-      private void BuildPropertyList()
+      private void BuildPropertyList(TALLANEXTreeNode root)
       {
          try
          {
@@ -597,7 +597,7 @@ namespace UnifiedGUI.TALLANEX.Model
             OnPropertyChanged("PropertyNames");
 
             _propertyNameBulder.Clear();
-            ExtractPropertyNames(_root);
+            ExtractPropertyNames(root);
 
             if (!_cancelBuild)
             {

@@ -443,7 +443,7 @@ namespace UnifiedGUI.TALLANEX.Model
                                                 if (reader.NodeType == XmlNodeType.Element && reader.Name == "attribute")
                                                 {
                                                     current.Attributes.Add(new PSOAttribute(reader.GetAttribute("type"), reader.GetAttribute("name"), reader.GetAttribute("value"),
-                                                        reader.GetAttribute("attr_type"), null, null));
+                                                        reader.GetAttribute("attr_type"), reader.GetAttribute("read_only"), reader.GetAttribute("delim")));
                                                 }
                                             }
                                         }
@@ -535,7 +535,7 @@ namespace UnifiedGUI.TALLANEX.Model
                                                 if (reader.NodeType == XmlNodeType.Element && reader.Name == "attribute")
                                                 {
                                                     current.Attributes.Add(new PSOAttribute(reader.GetAttribute("type"), reader.GetAttribute("name"), reader.GetAttribute("value"),
-                                                        reader.GetAttribute("attr_type"), null, null));
+                                                        reader.GetAttribute("attr_type"), reader.GetAttribute("read_only"), reader.GetAttribute("delim")));
                                                 }
                                             }
                                         }

@@ -227,16 +227,18 @@ namespace UnifiedGUI.TALLANEX.Model
         }
 
         /// <summary>
-        /// Undo modification state back from the UI
+        /// After a save: children first, then this node take the PSO data that was written, so
+        /// later saves reuse it, and are marked unmodified.
         /// </summary>
         public void ClearModified()
         {
-            IsModified = false;
             foreach (var node in _children) {
 				if (node is TALLANEXTreeNode && (node as TALLANEXTreeNode).IsModified) {
 					(node as TALLANEXTreeNode).ClearModified();
 				}
             }
+            _pso = TALLANEXTreeNodeExtensions.CreateInstance(this);
+            IsModified = false;
         }
 
         public bool Contains(IDXNTreeNode node)
@@ -520,12 +522,13 @@ namespace UnifiedGUI.TALLANEX.Model
 
                 // Clone the object
                 var newObject = new PSOObject(_objectNameHelper.GetUniqueName(PSOInstance.Child.Name));
-                // The cached geometry file is copied under the new object name. An existing target
-                // is never overwritten. A failed copy is logged and the clone goes ahead without
-                // geometry.
-                var origFile = ServiceLocator.Cache.GetComponentFile(_activityID, PSOInstance.Child.Name + "_geom");
+                // The cached geometry file ("_geom" added for a sub-assembly, as the viewer load
+                // reads it) is copied under the new object name. An existing target is never
+                // overwritten. A failed copy is logged and the clone goes ahead without geometry.
+                var geom = IsSubAssy ? "_geom" : "";
+                var origFile = ServiceLocator.Cache.GetComponentFile(_activityID, PSOInstance.Child.Name + geom);
                 if (System.IO.File.Exists(origFile)) {
-                    var newFile = ServiceLocator.Cache.GetComponentFile(_activityID, newObject.Name + "_geom");
+                    var newFile = ServiceLocator.Cache.GetComponentFile(_activityID, newObject.Name + geom);
                     if (!System.IO.File.Exists(newFile)) {
                         try {
                             System.IO.File.Copy(origFile, newFile);

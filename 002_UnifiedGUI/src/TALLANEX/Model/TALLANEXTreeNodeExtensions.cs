@@ -81,7 +81,7 @@ namespace UnifiedGUI.TALLANEX.Model
             return psoObject;
         }
 
-        private static PSOInstance CreateInstance(TALLANEXTreeNode node)
+        internal static PSOInstance CreateInstance(TALLANEXTreeNode node)
         {
             PSOInstance psoInstance;
             if (node.IsModified)
