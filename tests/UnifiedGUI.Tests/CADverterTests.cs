@@ -418,14 +418,13 @@ namespace UnifiedGUI.Tests
         }
 
         /// <summary>
-        /// Runs the action with the installation setting that lets GCO and PSOXML files be viewed.
+        /// Runs the action with the shipped installation settings (Solrelia.properties beside the
+        /// tests), which let GCO and PSOXML files be viewed.
         /// </summary>
         private static void WithTransViewer(Action action)
         {
             ISolreliaProps props = ServiceLocator.SolreliaProps;
-            string file = Path.Combine(TestServices.NewFolder(), "Solrelia.properties");
-            File.WriteAllText(file, "Solrelia.TransViewerAccessible=yes\n");
-            ServiceLocator.SetSolreliaPropsService(new SolreliaPropsService(file));
+            ServiceLocator.SetSolreliaPropsService(SolreliaPropsService.CreateInstance());
             try
             {
                 action();

@@ -60,6 +60,16 @@ namespace UnifiedGUI.Tests
             Assert.Null(new SplitTabLayoutConverter().ConvertFrom(null, null, "not a layout"));
         }
 
+        /// <summary>
+        /// Help.ShowHelp opens a relative url from the program's folder.
+        /// </summary>
+        [Fact]
+        public void ShippedHelpSettingNamesAPageBesideTheProgram()
+        {
+            string help = SolreliaPropsService.CreateInstance().GetProperty("Solrelia.HelpBrowser");
+            Assert.True(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, help)));
+        }
+
         [Fact]
         public void CacheKeepsAFolderPerActivity()
         {

@@ -1227,7 +1227,7 @@ namespace UnifiedGUI.TALLANEX.Model
             {
                if (_translators.GetReadLegForName(activity.System) == null)
                {
-                  error = "You do not have a translator that can read this file (Format=" + CADverterService.GetFileCADFamily(activity.System) + ")";
+                  error = "You do not have a translator that can read this file (Format=" + string.Join(", ", CADverterService.GetFileCADFamily(activity.System)) + ")";
                   IsLoadingStructure = false;
                   return false;
                }
@@ -1286,7 +1286,7 @@ namespace UnifiedGUI.TALLANEX.Model
          ICADverter readCADverter = _translators.GetReadLegForFile(file);
          if (readCADverter == null && CADverterService.IsPSOXML(file) == false)
          {
-            error = "You do not have a translator that can read this file (Format=" + CADverterService.GetFileCADFamily(file) + ")";
+            error = "You do not have a translator that can read this file (Format=" + string.Join(", ", CADverterService.GetFileCADFamily(file)) + ")";
             return false;
          }
          // Loading is stopped and the empty entry selected before the read, so the previous
