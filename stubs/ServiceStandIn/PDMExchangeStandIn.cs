@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using System.Xml;
@@ -323,7 +324,9 @@ namespace ServiceStandIn
 
         private static IEnumerable<string> Files(Project project)
         {
-            return Directory.GetFiles(project.Folder).Where(f => !Path.GetFileName(f).StartsWith(".")).OrderBy(f => f, StringComparer.CurrentCulture);
+            // A file's picture (<file>.png beside it) is its search thumbnail, not a file of its own.
+            return Directory.GetFiles(project.Folder).Where(f => !Path.GetFileName(f).StartsWith(".") && !(f.EndsWith(".png") && File.Exists(f.Remove(f.Length - 4))))
+                            .OrderBy(f => f, StringComparer.CurrentCulture);
         }
 
         private static string TypeOf(string file)
@@ -423,7 +426,8 @@ namespace ServiceStandIn
                 foreach (string column in new[] { "FileName", "Uri", "Thumbnail", "IV" })
                     results.Columns.Add(column);
                 foreach (string file in Files(project).Where(f => f != other && isMatch(f)))
-                    results.Rows.Add(Path.GetFileName(file), "pdmexchange:" + project.Id + "/" + Path.GetFileName(file), "", "");
+                    results.Rows.Add(Path.GetFileName(file), "pdmexchange:" + project.Id + "/" + Path.GetFileName(file),
+                        File.Exists(file + ".png") ? PageUrl("thumbnail", project, file) : "", PageUrl("iv", project, file));
             }
             catch (Exception ex)
             {
@@ -432,6 +436,33 @@ namespace ServiceStandIn
                 ds.Tables[0].Rows.Add(ex.Message);
             }
             return ds;
+        }
+
+        private string PageUrl(string kind, Project project, string file)
+        {
+            return _server.BaseUrl + "pdmexchange/" + kind + "/" + project.Id + "/" + Uri.EscapeDataString(Path.GetFileName(file));
+        }
+
+        /// <summary>
+        /// GET pdmexchange/iv/projectId/fileName: a page naming the file, its project and size (in
+        /// place of a remote rendering); pdmexchange/thumbnail/projectId/fileName: the picture beside
+        /// the file (fileName.png). The browser and the image loader send no sign-in cookie.
+        /// </summary>
+        public void HandlePage(SoapCall call, string[] parts)
+        {
+            lock (_projectQueries)
+            {
+                var project = parts.Length == 5 ? FindOrNull(parts[3]) : null;
+                string file = project == null ? null : Files(project).FirstOrDefault(f => Path.GetFileName(f) == Uri.UnescapeDataString(parts[4]));
+                if (file != null && parts[2] == "thumbnail" && File.Exists(file + ".png"))
+                    call.Send(200, "image/png", File.ReadAllBytes(file + ".png"));
+                else if (file != null && parts[2] == "iv")
+                    call.Send(200, "text/html; charset=utf-8", Encoding.UTF8.GetBytes(string.Format(
+                        "<html><head><title>{0}</title></head><body><h1>{0}</h1><p>Project: {1}</p><p>Size: {2} bytes</p></body></html>",
+                        WebUtility.HtmlEncode(Path.GetFileName(file)), WebUtility.HtmlEncode(project.Name), new FileInfo(file).Length)));
+                else
+                    call.Status(404);
+            }
         }
 
         private static bool Fail(string message)

@@ -16,7 +16,7 @@ namespace ServiceStandIn
     /// <summary>
     /// The listener and the SOAP plumbing. Requests are routed by the last part of the URL path:
     /// "sharepointtestservice.asmx" (VE Drive), "Authentication.asmx", "pdmexchange-asmx.asmx"
-    /// and "*.svc" (DordeRio conversion service).
+    /// and "*.svc" (DordeRio conversion service); "/pdmexchange/..." are the pages of the shape-search hits.
     /// </summary>
     public sealed class StandInServer : IDisposable
     {
@@ -102,7 +102,9 @@ namespace ServiceStandIn
                 string service = path.Substring(path.LastIndexOf('/') + 1).ToLowerInvariant();
                 try
                 {
-                    if (call.Operation == null)
+                    if (path.StartsWith("/pdmexchange/"))
+                        _pdmExchange.HandlePage(call, path.Split('/'));
+                    else if (call.Operation == null)
                         call.Fault("No SOAP body");
                     else if (service == "sharepointtestservice.asmx")
                         _veDrive.Handle(call);
@@ -310,8 +312,6 @@ namespace ServiceStandIn
 
         private void Write(int status, Action<XmlWriter> writeBody)
         {
-            if (_answered) return;
-            _answered = true;
             var buffer = new MemoryStream();
             using (var w = XmlWriter.Create(buffer, new XmlWriterSettings { Encoding = new UTF8Encoding(false) }))
             {
@@ -323,10 +323,17 @@ namespace ServiceStandIn
                 w.WriteEndElement();
                 w.WriteEndElement();
             }
+            Send(status, "text/xml; charset=utf-8", buffer.ToArray());
+        }
+
+        public void Send(int status, string contentType, byte[] bytes)
+        {
+            if (_answered) return;
+            _answered = true;
             Response.StatusCode = status;
-            Response.ContentType = "text/xml; charset=utf-8";
-            Response.ContentLength64 = buffer.Length;
-            buffer.WriteTo(Response.OutputStream);
+            Response.ContentType = contentType;
+            Response.ContentLength64 = bytes.Length;
+            Response.OutputStream.Write(bytes, 0, bytes.Length);
         }
 
         #endregion

@@ -218,6 +218,28 @@ namespace UnifiedGUI.Tests
         }
 
         [Fact]
+        public void AHitsViewerAddressServesItsPageAndAPictureBesideItIsItsThumbnail()
+        {
+            Assert.True(SignIn());
+            Write("Alpha/bolt.vwr.png", "picture");
+            DataRow[] hits = _client.PerformShapeSpaceSearch(ProjectId("Alpha"), "filter", new KeyValuePairObj[0]).Tables[0].Rows.Cast<DataRow>().ToArray();
+            // The picture is bolt.vwr's thumbnail, not a hit of its own; nut.vwr has none.
+            Assert.Equal(new[] { "bolt.vwr", "nut.vwr" }, hits.Select(r => (string)r["FileName"]));
+            Assert.Equal("", (string)hits[1]["Thumbnail"]);
+            string iv = (string)hits[0]["IV"];
+            Assert.StartsWith(_server.BaseUrl, iv);
+            using (var web = new WebClient())
+            {
+                // SearchResultItem's image is read from the Thumbnail address.
+                Assert.Equal("picture", Encoding.UTF8.GetString(web.DownloadData((string)hits[0]["Thumbnail"])));
+                Assert.Contains("<h1>bolt.vwr</h1><p>Project: Alpha</p><p>Size: 4 bytes</p>", web.DownloadString(iv));
+            }
+            // ThumbnailCommand, enabled by a non-empty IV, opens this page. (No ISearchItem can be made
+            // here: it names a WPF image.)
+            Assert.Contains("src=\"" + iv + "\"", new UnifiedGUI.ViewModel.BrowserViewModel("bolt.vwr", iv).BrowserHtml);
+        }
+
+        [Fact]
         public void StructureActivityIsSavedRestoredAndFoundForItsProject()
         {
             string store = Path.Combine(TestServices.NewFolder(), "Activities.txt");
