@@ -755,6 +755,48 @@ namespace UnifiedGUI.CADverter.Model
         }
 
         /// <summary>
+        /// The command line of a read or write leg: the base arguments, the named config (its
+        /// commands looked up once into configOptions), the explicit options and the progress file.
+        /// </summary>
+        protected string[] GetLegCommands(string input, string output, string configName, string[] options, ref string[] configOptions)
+        {
+            var commands = GetCommands(input, output, CADverterName);
+            if (!string.IsNullOrWhiteSpace(configName))
+            {
+                commands.Insert(6, "-c");
+                commands.Insert(7, SingleCommand(configName));
+                if (configOptions == null)
+                {
+                    configOptions = ServiceLocator.Translators.GetUserConfigCommands(CADverter, configName);
+                }
+            }
+            if (options != null)
+            {
+                commands.AddRange(options);
+            }
+            return WithProgressFile(commands);
+        }
+
+        /// <summary>
+        /// Adds the progress file of this activity (XML unless the system is SurfDB or XML logs
+        /// are off) and returns the command line.
+        /// </summary>
+        protected string[] WithProgressFile(List<string> commands)
+        {
+            commands.Add("progress_file");
+            if (UseXMLLogs && System != "SurfDB")
+            {
+                commands.Add(SingleCommand(ServiceLocator.Cache.GetProgressXMLFile(ID, true)));
+                commands.Add("progress_xml");
+            }
+            else
+            {
+                commands.Add(SingleCommand(ServiceLocator.Cache.GetProgressFile(ID, true)));
+            }
+            return commands.ToArray();
+        }
+
+        /// <summary>
         /// Uses the unpadded ID, unlike DisplayName.
         /// </summary>
         public override string ToString()

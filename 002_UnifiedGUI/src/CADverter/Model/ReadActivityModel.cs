@@ -99,31 +99,7 @@ namespace UnifiedGUI.CADverter.Model
 
         public override string[] GetCommands()
         {
-            var commands = GetCommands(FileName, ServiceLocator.Cache.GetViewerFile(ID), CADverterName);
-            if (!string.IsNullOrWhiteSpace(_configName))
-            {
-                commands.Insert(6, "-c");
-                commands.Insert(7, SingleCommand(_configName));
-                if (_configOptions == null)
-                {
-                    _configOptions = ServiceLocator.Translators.GetUserConfigCommands(CADverter, _configName);
-                }
-            }
-            if (_options != null)
-            {
-                commands.AddRange(_options);
-            }
-            commands.Add("progress_file");
-            if (UseXMLLogs && System != "SurfDB")
-            {
-                commands.Add(SingleCommand(ServiceLocator.Cache.GetProgressXMLFile(ID, true)));
-                commands.Add("progress_xml");
-            }
-            else
-            {
-                commands.Add(SingleCommand(ServiceLocator.Cache.GetProgressFile(ID, true)));
-            }
-            return commands.ToArray();
+            return GetLegCommands(FileName, ServiceLocator.Cache.GetViewerFile(ID), _configName, _options, ref _configOptions);
         }
 
         public override void Reset()

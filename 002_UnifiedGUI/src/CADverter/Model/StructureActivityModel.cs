@@ -187,18 +187,7 @@ namespace UnifiedGUI.CADverter.Model
         /// </summary>
         public string[] GetStructureReadCommands()
         {
-            var commands = GetCommands(FileName, ServiceLocator.Cache.GetViewerFile(ID), CADverterName);
-            commands.Add("progress_file");
-            if (UseXMLLogs && System != "SurfDB")
-            {
-                commands.Add(SingleCommand(ServiceLocator.Cache.GetProgressXMLFile(ID, true)));
-                commands.Add("progress_xml");
-            }
-            else
-            {
-                commands.Add(SingleCommand(ServiceLocator.Cache.GetProgressFile(ID, true)));
-            }
-            return commands.ToArray();
+            return WithProgressFile(GetCommands(FileName, ServiceLocator.Cache.GetViewerFile(ID), CADverterName));
         }
 
         /// <summary>
