@@ -219,13 +219,15 @@ namespace TDPManager.TDP
         }
 
         /// <summary>
-        /// Reports only failure, never cancellation. The empty-stream path attaches no handlers, so
-        /// it cannot be cancelled.
+        /// Returns false on any exception or on cancellation. The empty-stream path attaches no
+        /// handlers, so it cannot be cancelled.
         /// </summary>
         public bool AddDirectory(string directoryName)
         {
             try
             {
+                _hasCancelled = false;
+                _isCancelling = false;
                 if (_zipStream.Length > 0)
                 {
                     using (var tempStream = new MemoryStream())
@@ -254,7 +256,7 @@ namespace TDPManager.TDP
             {
                 return false;
             }
-            return true;
+            return !_hasCancelled;
         }
 
         /// <summary>
