@@ -228,7 +228,7 @@ namespace UnifiedGUI.Tests
             string script = Path.Combine(folder, "batch.cmd");
             batch.Export(script);
             string call = File.ReadAllLines(script).Single(line => line.StartsWith("call "));
-            Assert.EndsWith("> " + ServiceLocator.Cache.GetScreenFile(activity.ID), call);
+            Assert.EndsWith("> \"" + ServiceLocator.Cache.GetScreenFile(activity.ID) + "\"", call);
             RunScriptLine(folder, call.Substring("call ".Length));
 
             batch.RefreshActivities(activities.BatchActivities);

@@ -313,8 +313,8 @@ namespace UnifiedGUI.CADverter.Model
 			}
 
 			// The trailing space comes from the loop: {"x.exe","in file.dat"} with "o.txt" gives
-			// x.exe "in file.dat" > o.txt.
-			return command + "> " + outfile;
+			// x.exe "in file.dat" > "o.txt".
+			return command + "> \"" + outfile + "\"";
 		}
 
 		#endregion
