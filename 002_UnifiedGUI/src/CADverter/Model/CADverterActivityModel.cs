@@ -169,7 +169,7 @@ namespace UnifiedGUI.CADverter.Model
 			{
 				// Same exclusion as AreAnyActivitiesRunning, so queued batch jobs are never killed
 				// one by one.
-				if (!activity.HasCompleted && activity.Status != ActivityStatus.Batched)
+				if (!activity.HasCompleted && activity.CanStop && activity.Status != ActivityStatus.Batched)
 				{
 					activity.Kill();
 				}
