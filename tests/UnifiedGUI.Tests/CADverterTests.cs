@@ -405,6 +405,26 @@ namespace UnifiedGUI.Tests
             Assert.Equal("Vertex points,Edge lines", reloaded.Children[0].Value);
         }
 
+        /// <summary>
+        /// Layers turned on and layers turned off both stay in the mask file, and drawings turned
+        /// off are written off.
+        /// </summary>
+        [Fact]
+        public void LayerAndDrawingMasksAreKeptInTheMaskFile()
+        {
+            string maskFile = Path.Combine(TestServices.NewFolder(), "part.msk");
+            var mask = MaskOption();
+            mask.Value = maskFile;
+            mask.Children[1].Value = "ON LAY 1;OFF LAY 3";
+            mask.Children[2].Value = bool.FalseString;
+            mask.SaveMaskFile();
+
+            Assert.Contains("OFF DRA", File.ReadAllLines(maskFile));
+            var reloaded = MaskOption();
+            reloaded.Value = maskFile;
+            Assert.Equal("ON LAY 1;OFF LAY 3", reloaded.Children[1].Value);
+        }
+
         #endregion
 
         #region Helpers
@@ -417,6 +437,8 @@ namespace UnifiedGUI.Tests
             entities.AddItem(new ConfigDataItemModel("Edge lines", "LIN"));
             entities.AddItem(new ConfigDataItemModel("Arcs", "ARC"));
             mask.AddOption(entities);
+            mask.AddOption(new ConfigPageDataModel("Layers Translated", "Layers", OptionType.Text, null, null, null, null, null, null));
+            mask.AddOption(new ConfigPageDataModel("Convert ALL Drawings", "Drawings", OptionType.Bool, null, null, null, null, null, bool.TrueString));
             return mask;
         }
 

@@ -335,9 +335,9 @@ namespace UnifiedGUI.CADverter.Model
                         if (_noShowStruct==1) { writer.WriteLine("ON NOSHOW STR"); }
                         if (_noShowPMI   ==1) { writer.WriteLine("ON NOSHOW PMI"); }
                         if (_filterName!=null) { writer.WriteLine("ON FILTER "+_filterName); }
-                        // Any drawing value other than -1, including 0 from "OFF DRA", is saved as
-                        // "ON DRA", so an OFF setting reloads as ON.
-                        if (_drawings!=-1) { writer.WriteLine("ON DRA"+ ((_drawing==null) ? "" : " "+_drawing)); }
+                        // Any drawing value other than -1 is saved; 0 from "OFF DRA" is saved as
+                        // "OFF DRA" and other values as "ON DRA".
+                        if (_drawings!=-1) { writer.WriteLine(((_drawings==0) ? "OFF" : "ON")+" DRA"+ ((_drawing==null) ? "" : " "+_drawing)); }
                     }
                 }
                 catch(Exception e)
@@ -493,12 +493,11 @@ namespace UnifiedGUI.CADverter.Model
 
                 if (_type=="LAY")
                 {
-                    // Only one layer statement is written, picking ONLY over ON over OFF, so
-                    // layers stored with the other values are not saved and are lost on the next
-                    // load.
+                    // One layer statement is written for each value that has layers, in the
+                    // order ONLY, ON, OFF.
                     if (layers[2]!=null)      { items.Add("ONLY LAY "+layers[2]); }
-                    else if (layers[1]!=null) { items.Add("ON LAY "+layers[1]); }
-                    else if (layers[0]!=null) { items.Add("OFF LAY "+layers[0]); }
+                    if (layers[1]!=null)      { items.Add("ON LAY "+layers[1]); }
+                    if (layers[0]!=null)      { items.Add("OFF LAY "+layers[0]); }
                 }
 
                 return items.ToArray();
