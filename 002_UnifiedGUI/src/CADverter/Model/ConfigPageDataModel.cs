@@ -96,13 +96,13 @@ namespace UnifiedGUI.CADverter.Model
             }
 
             // The start value wins over the default; a blank reset value on a bool becomes
-            // "false", which the case-insensitive compare in CanReset treats as "False".
+            // "False".
             _resetValue = _startValue ?? _defaultValue;
             if (string.IsNullOrWhiteSpace(_resetValue))
             {
                 if (type == OptionType.Flag || type == OptionType.Bool)
                 {
-                    _resetValue = "false";
+                    _resetValue = bool.FalseString;
                 }
             }
             // Value is set through the property, so type checks and child enabling run for the
