@@ -150,8 +150,9 @@ namespace UnifiedGUI.CADverter.Model
                     if (_fileName != null && File.Exists(_fileName))
                     {
                         File.Move(_fileName, newName);
-                        _fileName = newName;
                     }
+                    if (_fileName != null)
+                        _fileName = newName;
                     if (IsActive)
                         ServiceLocator.Property.Set(CADverterModel.ACTIVE_CONFIG + _cadverter, _name);
                     OnPropertyChanged(nameof(Name));
