@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Windows.Media;
 using UnifiedGUI.Services;
 
@@ -63,9 +64,9 @@ namespace UnifiedGUI.CADviewer.Model
 
 
             // Builds "KEY = value;" pairs, for example "VIEWER_LIGHTS_INTENSITY = 0.25;" for the
-            // default. float.ToString uses the current culture, so the decimal separator can be a
-            // comma on some systems.
-            string properties = LIGHT_INTENSITY + " = " + LightIntensity.ToString() + ";";
+            // default. The value is written with the invariant culture, so the decimal separator is
+            // always a point.
+            string properties = LIGHT_INTENSITY + " = " + LightIntensity.ToString(CultureInfo.InvariantCulture) + ";";
             properties += HIGHLIGHT_COLOUR + " = " + HighlightColour.ToString() + ";";
             // The lower colour is written before the upper one, separated by a comma.
             properties += BACKGROUND_COLOURS + " = " +
