@@ -109,10 +109,10 @@ namespace UnifiedGUI.CADviewer.ViewModel
 			get { return _cadViewer != null && _cadViewer.IsBoxZoom; }
 			set
 			{
-				// A write reaches the viewer only while box zoom is off. Any write made while box
-				// zoom is on, true or false, changes nothing. Writing true also starts box zoom
-				// mode on the viewer.
-				if (!_cadViewer.IsBoxZoom)
+				// A false write always reaches the viewer. A true write reaches it only while box
+				// zoom is off, and a true write made while box zoom is on changes nothing. Writing
+				// true also starts box zoom mode on the viewer.
+				if (!_cadViewer.IsBoxZoom || !value)
 				{
 					_cadViewer.IsBoxZoom = value;
 					if (value) _cadViewer.BoxZoomMode();
