@@ -213,6 +213,15 @@ namespace UnifiedGUI.Tests
             task.Stop(false);
             Assert.True(done.WaitOne(10000));
             Assert.Empty(Directory.GetFiles(output));
+
+            // A file gone before the zip starts: no archive, and the task ends unfinished.
+            done.Reset();
+            task = new ZipTask("Read: Audit Trail", new[] { new[] { Path.Combine(output, "gone.txt") } }, new[] { "Read" }, zipFile);
+            task.Completed += t => done.Set();
+            task.Start();
+            Assert.True(done.WaitOne(10000));
+            Assert.False(task.HasCompleted);
+            Assert.Empty(Directory.GetFiles(output));
         }
     }
 }

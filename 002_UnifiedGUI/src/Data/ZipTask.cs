@@ -42,7 +42,17 @@ namespace UnifiedGUI.Data
       _worker.WorkerSupportsCancellation = true;
       _worker.RunWorkerCompleted += (sender, args) =>
       {
-        HasCompleted = true;
+        if (args.Error != null)
+        {
+          // The archive was not created: the error is logged and the task is left unfinished, so
+          // it may be started again; Completed still takes it off the status bar.
+          ServiceLocator.Log.Exception("Failed to create " + _zipFile, args.Error);
+          ProgressValue = 0.0;
+        }
+        else
+        {
+          HasCompleted = true;
+        }
         if (Completed != null)
         {
           Completed(this);
