@@ -40,20 +40,21 @@ namespace UnifiedGUI.DordeRio.ViewModel
         }
 
         /// <summary>
-        /// The command parameter must be the PasswordBox. Its SecurePassword is read on the worker
-        /// thread.
+        /// The command parameter must be the PasswordBox. Its SecurePassword is read on the UI
+        /// thread and passed to the worker thread.
         /// </summary>
         private void OnLogin(object p)
         {
             bool isAuthenticated = false;
             string error = string.Empty;
 
+            var password = (p as PasswordBox).SecurePassword;
             var worker = new BackgroundWorker();
             worker.DoWork += (s, a) =>
             {
                 // Runs on the worker thread and assigns the captured locals that the UI thread
                 // reads after the dialog returns.
-                isAuthenticated = _webService.Login(UserName, (p as PasswordBox).SecurePassword, out error);
+                isAuthenticated = _webService.Login(UserName, password, out error);
             };
 
             // Succeeds only if the dialog reports completion and the service accepted the
