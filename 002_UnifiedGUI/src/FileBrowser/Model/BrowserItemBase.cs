@@ -336,6 +336,7 @@ namespace UnifiedGUI.FileBrowser.Model
                 if (value != _isExpanded)
                 {
                     _isExpanded = value;
+                    OnPropertyChanged("IsExpanded");
                 }
                 if (_isExpanded)
                 {
