@@ -42,13 +42,13 @@ namespace UnifiedGUI.Tests
         {
             string folder = TestServices.NewFolder();
             string script = Path.Combine(folder, "app.sh");
-            File.WriteAllText(script, "pwd > out.txt\necho \"$@\" >> out.txt\n");
+            File.WriteAllText(script, "pwd > out.txt\nprintf '%s\\n' \"$@\" >> out.txt\n");
             var app = new ExtAppItem { Name = "Shell", FullPath = "/bin/sh", WorkingDirectory = folder, CommandLine = script, AllowsMultipleFiles = true };
 
-            // As ProcessExtApp runs an application that takes all files in one call.
-            ServiceLocator.Process.RunProcess(app.FullPath, app.WorkingDirectory, app.CommandLine, string.Join(" ", new[] { "a.step", "b.stp" })).WaitForExit();
+            // As ProcessExtApp runs an application that takes all files in one call, each name quoted.
+            ServiceLocator.Process.RunProcess(app.FullPath, app.WorkingDirectory, app.CommandLine, string.Join(" ", new[] { "\"a b.step\"", "\"c.stp\"" })).WaitForExit();
 
-            Assert.Equal(new[] { folder, "a.step b.stp" }, File.ReadAllLines(Path.Combine(folder, "out.txt")));
+            Assert.Equal(new[] { folder, "a b.step", "c.stp" }, File.ReadAllLines(Path.Combine(folder, "out.txt")));
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
 
 using UnifiedGUI.Framework;
@@ -232,8 +233,8 @@ namespace UnifiedGUI.FileBrowser.Model
             {
                 if (app.AllowsMultipleFiles)
                 {
-                    // Concatenate the file names into a single set separated with spaces
-                    string fns1 = String.Join(" ", fns);
+                    // Concatenate the quoted file names into a single set separated with spaces
+                    string fns1 = String.Join(" ", fns.Where(f => !String.IsNullOrWhiteSpace(f)).Select(f => "\"" + f + "\""));
                     if (!String.IsNullOrWhiteSpace(fns1))
                     {
                         ServiceLocator.Process.RunProcess(app.FullPath, app.WorkingDirectory, app.CommandLine, fns1);
@@ -241,12 +242,12 @@ namespace UnifiedGUI.FileBrowser.Model
                 }
                 else
                 {
-                    // Call the application once for each file name
+                    // Call the application once for each quoted file name
                     foreach (string fn in fns)
                     {
                         if (!String.IsNullOrWhiteSpace(fn))
                         {
-                            ServiceLocator.Process.RunProcess(app.FullPath, app.WorkingDirectory, app.CommandLine, fn);
+                            ServiceLocator.Process.RunProcess(app.FullPath, app.WorkingDirectory, app.CommandLine, "\"" + fn + "\"");
                         }
                     }
                 }
@@ -720,11 +721,11 @@ namespace UnifiedGUI.FileBrowser.Model
                             }
                         }
                     }
-                    // A direct desktop child replaces a match only when its path is longer, so the
-                    // deepest root is kept.
+                    // A direct desktop child is taken when there is no match yet, and replaces a
+                    // match only when its path is longer, so the deepest root is kept.
                     if (IsChildPath(path, bitem.ToString()))
                     {
-                        if (item != null && item.ToString().Length < bitem.ToString().Length)
+                        if (item == null || item.ToString().Length < bitem.ToString().Length)
                         {
                             item = bitem;
                         }
