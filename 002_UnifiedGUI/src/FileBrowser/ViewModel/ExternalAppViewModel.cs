@@ -100,7 +100,8 @@ namespace UnifiedGUI.FileBrowser.ViewModel
 			get
 			{
 				if (_BrowseFilesCommand == null)
-					_BrowseFilesCommand = new RelayCommand((param) => OnBrowseFiles());
+					_BrowseFilesCommand = new RelayCommand((param) => OnBrowseFiles(),
+															 (param) => CanRemove());
 
 				return _BrowseFilesCommand;
 			}
@@ -114,7 +115,8 @@ namespace UnifiedGUI.FileBrowser.ViewModel
 			get
 			{
 				if (_BrowsePathsCommand == null)
-					_BrowsePathsCommand = new RelayCommand((param) => OnBrowsePaths());
+					_BrowsePathsCommand = new RelayCommand((param) => OnBrowsePaths(),
+															 (param) => CanRemove());
 
 				return _BrowsePathsCommand;
 			}
