@@ -643,6 +643,7 @@ namespace UnifiedGUI.Model
       {
          //because we have only if split logic, we do not need to move panels around, but reset those conditions
          IsSingleView = true;
+         ValidateLayout();
          SetPanelOrder();
       }
 
