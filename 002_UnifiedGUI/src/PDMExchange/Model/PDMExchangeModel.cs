@@ -1183,6 +1183,10 @@ namespace UnifiedGUI.PDMExchange.Model
 					}
 				}
 			}
+			catch (Exception e)
+			{
+				ServiceLocator.Log.Exception("Failed to update projects", e);
+			}
 			finally
 			{
 				// Re-arms the one-shot timer only while it exists. LogOut sets it to null, which
@@ -1289,6 +1293,10 @@ namespace UnifiedGUI.PDMExchange.Model
 						}
 					}
 				}
+			}
+			catch (Exception e)
+			{
+				ServiceLocator.Log.Exception("Failed to update project files", e);
 			}
 			finally
 			{
