@@ -200,6 +200,26 @@ namespace UnifiedGUI.PDMExchange.Model
             return o as Action<string, string, string>;
         }
 
+        /// <summary>
+        /// Completes an asynchronous load; on an exception the component is reported as not loaded.
+        /// </summary>
+        private bool EndLoadComponent(Action<string, string, string> loadComponent, IAsyncResult r, string name, EventHandler<ProcessMonitorEventArgs> callback)
+        {
+            try
+            {
+                loadComponent.EndInvoke(r);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                ServiceLocator.Log.Debug("Component load failed for " + name + ": " + ex.Message);
+                SetComponentResult(name, CADverterResult.NoEntities);
+                Status = ActivityStatus.Ready;
+                callback(this, new ProcessMonitorEventArgs(this, null, name, false));
+                return false;
+            }
+        }
+
         public void ReadComponent(string name, object data, EventHandler<ProcessMonitorEventArgs> callback)
         {
             Action<string, string, string> loadComponent = GetLoadComponent();
@@ -224,6 +244,8 @@ namespace UnifiedGUI.PDMExchange.Model
                     loadComponent.BeginInvoke(_projectID, file, ServiceLocator.Cache.GetComponentFile(ID, name),
                         r =>
                         {
+                            if (!EndLoadComponent(loadComponent, r, name, callback))
+                                return;
                             // A .vwr component also needs its .iv companion, loaded second into
                             // the IV cache file before the component is reported done.
                             if (file.EndsWith(".vwr", StringComparison.CurrentCultureIgnoreCase))
@@ -232,8 +254,10 @@ namespace UnifiedGUI.PDMExchange.Model
                                 loadComponent.BeginInvoke(_projectID, file, ServiceLocator.Cache.GetIVComponentFile(ID, name),
                                     r2 =>
                                     {
-                                        // Reports Success once the call completes, without
-                                        // inspecting the IAsyncResult.
+                                        // Reports Success once the call completes without an
+                                        // exception.
+                                        if (!EndLoadComponent(loadComponent, r2, name, callback))
+                                            return;
                                         SetComponentResult(name, CADverterResult.Success);
                                         Status = ActivityStatus.Ready;
                                         callback(this, new ProcessMonitorEventArgs(this, null, name, false));
