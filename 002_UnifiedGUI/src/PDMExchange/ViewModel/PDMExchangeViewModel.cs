@@ -262,6 +262,11 @@ namespace UnifiedGUI.PDMExchange.ViewModel
                 // Responds to the following arguments: DownloadFile
                 else if (args[0].ToString() == "DownloadFile")
                 {
+                    if (_selectedFile == null)
+                    {
+                        return null;
+                    }
+
                     // Get a unique temp filename
                     string filename = Paths.GetUniqueFileName(Path.Combine(Paths.TempPath, _selectedFile.Name));
 
@@ -333,7 +338,7 @@ namespace UnifiedGUI.PDMExchange.ViewModel
                     _selectedProject = value;
 
                     // Ensure the selected project is also selected in the tree
-                    if (!_selectedProject.IsSelected)
+                    if (_selectedProject != null && !_selectedProject.IsSelected)
                     {
                         // The tree selection is only set when it differs, which avoids raising a
                         // redundant selection change on the node.
@@ -342,7 +347,7 @@ namespace UnifiedGUI.PDMExchange.ViewModel
 
                     // The model is updated before the search is reset, so the reset and the
                     // CanSearch re-check see the new project.
-                    _model.SelectedProject = _selectedProject.Node;
+                    _model.SelectedProject = _selectedProject != null ? _selectedProject.Node : null;
 
                     // Reset the search configuration
                     _searchManager.Reset();
@@ -994,9 +999,16 @@ namespace UnifiedGUI.PDMExchange.ViewModel
                     _model.DeleteProject(project.Id);
                     _model.RefreshProjects();
                 });
-                // The first top-level project is selected at once, without waiting for the
-                // background delete and refresh to finish.
-                SelectedProject = _projectsTree[0];
+                // The first top-level project other than the one being deleted is selected at
+                // once, without waiting for the background delete and refresh to finish.
+                if (ReferenceEquals(_projectsTree[0], project))
+                {
+                    SelectedProject = _projectsTree.Count > 1 ? _projectsTree[1] : null;
+                }
+                else
+                {
+                    SelectedProject = _projectsTree[0];
+                }
             }
         }
 
