@@ -150,9 +150,12 @@ namespace UnifiedGUI.Services
             dlg.DataContext = viewModel;
 
             // show dialog
-            ActiveDialogList.Add(Tuple.Create(dlg, viewModel));
+            var entry = Tuple.Create(dlg, viewModel);
+            ActiveDialogList.Add(entry);
             // Blocks until the dialog closes and returns its DialogResult.
-            return dlg.ShowDialog();
+            var dialogResult = dlg.ShowDialog();
+            ActiveDialogList.Remove(entry);
+            return dialogResult;
         }
 
         // show message
@@ -349,6 +352,7 @@ namespace UnifiedGUI.Services
                     // to dialogs opened from inside it, which close with it, so the whole tail
                     // from i onward is dropped, not just this entry.
                     ActiveDialogList.RemoveRange(i, ActiveDialogList.Count - i);
+                    break;
                 }
             }
         }
