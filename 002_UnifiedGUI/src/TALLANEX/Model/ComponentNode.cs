@@ -234,9 +234,10 @@ namespace UnifiedGUI.TALLANEX.Model
                     {
                         System.Threading.Thread.Sleep(50);
 
-                        if (BringIntoView != null)
+                        RoutedEventHandler handler = BringIntoView;
+                        if (handler != null)
                         {
-                            BringIntoView(this, new RoutedEventArgs());
+                            handler(this, new RoutedEventArgs());
                             return;
                         }
                     }
