@@ -285,6 +285,7 @@ namespace UnifiedGUI.TALLANEX.Model
 				// Calls the completion handler directly so the processed count still advances for
 				// skipped components.
 				ExternalComponentCompletedHandler(null, args);
+				_processWaitEvent.Reset();
 			}
 		}
 
