@@ -198,12 +198,13 @@ namespace UnifiedGUI.TALLANEX.ViewModel
             int index = _values.IndexOf(SelectedValue);
             _values.Remove(SelectedValue);
             // After removal, the entry now at the same index is selected, or the previous one if
-            // the last entry was removed; removing the only entry leaves the removed entry still
-            // selected.
+            // the last entry was removed; removing the only entry clears the selection.
             if (index < _values.Count)
                 SelectedValue = _values[index];
             else if (index > 0)
                 SelectedValue = _values[index - 1];
+            else
+                SelectedValue = null;
         }
 
         private void MoveUp()
