@@ -412,7 +412,7 @@ namespace UnifiedGUI.TALLANEX.ViewModel
 		{
 			// The index is taken before removal. The next item then slides into it; if the last
 			// item was removed, the previous one is selected. If the list becomes empty, the
-			// selection still refers to the removed item.
+			// selection is cleared.
 			int index = _attributes.IndexOf(this.SelectedAttribute);
 
 			// Only attributes that already exist on the node need removal at apply. Newly added
@@ -431,6 +431,10 @@ namespace UnifiedGUI.TALLANEX.ViewModel
 			else if (index > 0)
 			{
 				this.SelectedAttribute = _attributes[index - 1];
+			}
+			else
+			{
+				this.SelectedAttribute = null;
 			}
 		}
 
