@@ -129,6 +129,11 @@ namespace UnifiedGUI.TDP.ViewModel
                             OnPropertyChanged("ActivePackageName");
                             OnPropertyChanged("PackageContents");
                         }
+                        catch (Exception ex)
+                        {
+                            ServiceLocator.Dialog.ShowErrorMessage(this, Name,
+                                $"Could not open package:\n\n{ex.Message}");
+                        }
                         finally
                         {
                             IsReady = true;
@@ -538,6 +543,11 @@ namespace UnifiedGUI.TDP.ViewModel
                     try
                     {
                         _model.SavePackageContents(package, dirName);
+                    }
+                    catch (Exception ex)
+                    {
+                        ServiceLocator.Dialog.ShowErrorMessage(this, Name,
+                            $"Could not extract contents of package into:\n[{dirName}]\n\n{ex.Message}");
                     }
                     finally
                     {
