@@ -183,7 +183,17 @@ namespace UnifiedGUI.VEDrive.Model
                     // lambda, its property changes and the callback run off the UI thread.
                     loadComponent.BeginInvoke(_veDriveID, file, ServiceLocator.Cache.GetComponentFile(ID, name), r =>
                     {
-                        SetComponentResult(name, CADverterResult.Success);
+                        CADverterResult loadResult = CADverterResult.Success;
+                        try
+                        {
+                            loadComponent.EndInvoke(r);
+                        }
+                        catch (Exception ex)
+                        {
+                            ServiceLocator.Log.Debug("Component load failed for " + name + ": " + ex.Message);
+                            loadResult = CADverterResult.None;
+                        }
+                        SetComponentResult(name, loadResult);
                         Status = ActivityStatus.Ready;
                         callback(this, new ProcessMonitorEventArgs(this, null, name, false));
                     }, null);
