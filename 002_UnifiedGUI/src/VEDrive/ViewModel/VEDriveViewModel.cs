@@ -384,9 +384,11 @@ namespace UnifiedGUI.VEDrive.ViewModel
         private void Login(object param)
         {
             var worker = new BackgroundWorker();
-            // Runs off the UI thread; the PasswordBox is read from the worker, and a
-            // non-PasswordBox parameter raises an error reported as a failed login.
-            worker.DoWork += (s, a) => a.Result = _model.Login(UserName, (param as PasswordBox).Password);
+            // Runs off the UI thread; the PasswordBox is read on the UI thread before the worker
+            // starts, and a non-PasswordBox parameter raises an error reported as a failed login.
+            var passwordBox = param as PasswordBox;
+            var password = passwordBox != null ? passwordBox.Password : null;
+            worker.DoWork += (s, a) => a.Result = _model.Login(UserName, password ?? (param as PasswordBox).Password);
             worker.RunWorkerCompleted += (s, a) =>
                 {
                     // Success needs no exception and a boolean true; anything else, including a
