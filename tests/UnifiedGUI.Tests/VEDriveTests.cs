@@ -158,6 +158,12 @@ namespace UnifiedGUI.Tests
             var docs = Expand(Child<VEDriveDataSiloNode>(root, "Docs"));
             Assert.Equal(new[] { "VEDriveDocumentNode widget.txt", "VEDriveURLNode http://127.0.0.1/widget" },
                          docs.Children.Select(c => c.GetType().Name + " " + c.Name));
+
+            // Silos after a query info with more fields are read too.
+            string xml = "<Query><Query_Info><Query_ID>9</Query_ID><Query_String>bolt</Query_String><Date_Submitted>today</Date_Submitted></Query_Info>"
+                       + "<Data_Silo><Name>Other</Name><File>Other.xml</File><Query_matches>1</Query_matches></Data_Silo></Query>";
+            var other = Expand(new VEDriveQueryNode("bolt", r => VEDriveXML.ProcessQuery(xml, (VEDriveQueryNode)r, null)));
+            Assert.Equal(new[] { "Other(1 match)" }, other.Children.Select(c => c.Name));
         }
 
         [Fact]

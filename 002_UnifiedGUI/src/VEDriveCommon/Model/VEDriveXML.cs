@@ -49,9 +49,12 @@ namespace UnifiedGUI.VEDriveCommon.Model
 
                      else if (reader.Name == "Query_Info")
                      {
-                        Tuple<int, string> values = ReadQueryInfo2(reader.ReadSubtree());
-                        root.SetQueryID(values.Item1,
-                                        values.Item2);
+                        using (XmlReader subtree = reader.ReadSubtree())
+                        {
+                           Tuple<int, string> values = ReadQueryInfo2(subtree);
+                           root.SetQueryID(values.Item1,
+                                           values.Item2);
+                        }
                      }
                   }
                }
@@ -151,7 +154,10 @@ namespace UnifiedGUI.VEDriveCommon.Model
                      {
                         // The query info here is read only to consume the element; its values are
                         // not used.
-                        ReadQueryID2(reader.ReadSubtree());
+                        using (XmlReader subtree = reader.ReadSubtree())
+                        {
+                           ReadQueryID2(subtree);
+                        }
                      }
                   }
                }
@@ -252,9 +258,12 @@ namespace UnifiedGUI.VEDriveCommon.Model
 
                         else if (reader.Name == "Query_Info")
                         {
-                           Tuple<int, string, string> values = ReadQueryID3(reader.ReadSubtree());
-                           value.ID = values.Item1;
-                           value.Container = values.Item3;
+                           using (XmlReader subtree = reader.ReadSubtree())
+                           {
+                              Tuple<int, string, string> values = ReadQueryID3(subtree);
+                              value.ID = values.Item1;
+                              value.Container = values.Item3;
+                           }
                         }
                      }
                   }
