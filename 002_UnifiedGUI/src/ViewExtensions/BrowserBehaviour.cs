@@ -31,7 +31,10 @@ namespace UnifiedGUI.ViewExtensions
         {
             WebBrowser webBrowser = dependencyObject as WebBrowser;
             if (webBrowser != null)
-                webBrowser.NavigateToString(e.NewValue as string);
+                if (string.IsNullOrEmpty(e.NewValue as string))
+                    webBrowser.Navigate("about:blank");
+                else
+                    webBrowser.NavigateToString(e.NewValue as string);
         }
     }
 }
