@@ -120,6 +120,12 @@ namespace UnifiedGUI.ViewExtensions
                         return container as TreeViewItem;
                     }
 
+                    var containerItem = container as TreeViewItem;
+                    if (containerItem != null)
+                    {
+                        containerItem.IsExpanded = true;
+                    }
+
                     // Templates must be applied before containers exist; otherwise FindName and
                     // the generator below see nothing.
                     container.ApplyTemplate();
