@@ -275,6 +275,20 @@ namespace TDPManager.Tests
             Assert.False(tdp.Cancel);
             Assert.Equal(new[] { "a.txt" }, tdp.Contents.Select(e => e.Name));
             Assert.Equal(new[] { "a.txt", PackageManifest.NAME }, EntryNames(tdpFile));
+
+            // A folder added after a cancel is written: a cancel asked for as the last operation ended,
+            // or one that ended the last operation of a package held in a stream.
+            tdp.Cancel = true;
+            Assert.True(tdp.AddDirectory("d/", DateTime.Now));
+            Assert.Contains("d/", EntryNames(tdpFile));
+            var stream = new MemoryStream();
+            var held = new TechnicalDataPackage(stream);
+            Assert.True(held.AddToPackage("a.txt", new MemoryStream(new byte[10]), DateTime.Now));
+            Assert.False(held.AddToPackage("big.bin", new ReadHookStream(new byte[100000], () => held.Cancel = true), DateTime.Now));
+            Assert.True(held.AddDirectory("d/", DateTime.Now));
+            stream.Position = 0;
+            using (var zip = ZipFile.Read(stream))
+                Assert.True(zip.ContainsEntry("d/"));
         }
     }
 }

@@ -288,13 +288,15 @@ namespace TDPManager.TDP
         }
 
         /// <summary>
-        /// Adds a named directory entry without any files. No cancellation is checked, and no error
-        /// handler is attached.
+        /// Adds a named directory entry without any files. Returns false on any exception or on
+        /// cancellation; no error handler is attached.
         /// </summary>
         public bool AddDirectory(string directoryName)
         {
             try
             {
+                _hasCancelled = false;
+                _isCancelling = false;
                 if (File.Exists(_zipFile))
                 {
                     using (var archive = ZipFile.Read(_zipFile))
@@ -317,7 +319,7 @@ namespace TDPManager.TDP
             {
                 return false;
             }
-            return true;
+            return !_hasCancelled;
         }
 
         /// <summary>
