@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Threading;
 
@@ -456,8 +457,8 @@ namespace clrSOLVOFENViewClass
         }
 
         /// <summary>
-        /// Reads the "KEY = value;" pairs that the host sends: VIEWER_LIGHTS_INTENSITY (a number in
-        /// the current culture, as the host writes it), VIEWER_HIGHLIGHT_COLOUR (a colour name) and
+        /// Reads the "KEY = value;" pairs that the host sends: VIEWER_LIGHTS_INTENSITY (a number
+        /// with a decimal point, as the host writes it), VIEWER_HIGHLIGHT_COLOUR (a colour name) and
         /// VIEWER_BACKGROUND_COLOURS (lower then upper colour as six 0-255 values). What is read
         /// is kept in viewerEnvironment and applied; false when any pair could not be read.
         /// </summary>
@@ -474,7 +475,7 @@ namespace clrSOLVOFENViewClass
                 {
                     case "VIEWER_LIGHTS_INTENSITY":
                         float intensity;
-                        if (float.TryParse(value, out intensity))
+                        if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out intensity))
                         {
                             this.viewerEnvironment->lightIntensity = intensity;
                         }

@@ -144,7 +144,7 @@ namespace CADViewer.Tests
         [Fact]
         public void EnvironmentSettingsAreReadFromTheHostString()
         {
-            Assert.True(_viewer.SetEnvironment("VIEWER_LIGHTS_INTENSITY = " + 0.5f + ";VIEWER_HIGHLIGHT_COLOUR = GREEN;VIEWER_BACKGROUND_COLOURS = 207,231,255,135,206,255;"));
+            Assert.True(_viewer.SetEnvironment("VIEWER_LIGHTS_INTENSITY = 0.5;VIEWER_HIGHLIGHT_COLOUR = GREEN;VIEWER_BACKGROUND_COLOURS = 207,231,255,135,206,255;"));
             Assert.Equal(0.5f, _viewer.viewerEnvironment->lightIntensity);
             Assert.Equal(128 / 255f, _viewer.viewerEnvironment->highlightColour[1]);
             Assert.Equal(1f, _viewer.viewerEnvironment->backgroundColours[5]);
