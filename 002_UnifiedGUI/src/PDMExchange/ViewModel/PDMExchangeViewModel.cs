@@ -852,11 +852,13 @@ namespace UnifiedGUI.PDMExchange.ViewModel
             // Authentication runs on a background worker shown under a progress dialog, so the UI
             // stays responsive during the service call.
             BackgroundWorker work = new BackgroundWorker();
+            // The command parameter is expected to be the PasswordBox itself, so the password is
+            // read as a SecureString rather than as plain text, on the UI thread before the worker
+            // starts.
+            var password = (param as PasswordBox).SecurePassword;
             work.DoWork += (s, a) =>
             {
-                // The command parameter is expected to be the PasswordBox itself, so the password
-                // is read as a SecureString rather than as plain text.
-                a.Result = _model.Login(UserName, (param as PasswordBox).SecurePassword);
+                a.Result = _model.Login(UserName, password);
             };
             work.RunWorkerCompleted += (s, a) =>
             {
