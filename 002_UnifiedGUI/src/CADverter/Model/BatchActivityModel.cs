@@ -185,7 +185,7 @@ namespace UnifiedGUI.CADverter.Model
 						if (activity.Status != ActivityStatus.Batched)
 							continue;
 
-						// Issue #395: Allow batch write for STRUCTURE clashes
+						// Allow batch write for STRUCTURE clashes
 						// If write action for a normal structure file we clear the status to start
 						if (activity.IsExport)
 						{
