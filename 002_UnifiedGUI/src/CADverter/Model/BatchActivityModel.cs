@@ -111,11 +111,11 @@ namespace UnifiedGUI.CADverter.Model
 			{
 				if (CanReRun(activity))
 				{
-                    // 4.61.334: Added status reset to ensure changed to Batched
+                    // Status reset to ensure changed to Batched
                     activity.Status = ActivityStatus.Batched;
                     var model = new CADverterTranslationModel(activity);
 					model.ReRunTranslation(false);
-                    // 4.61.334: Added status reset to Batched - otherwise "Ready"
+                    // Status reset to Batched - otherwise "Ready"
                     activity.Status = ActivityStatus.Batched;
                 }
 			}

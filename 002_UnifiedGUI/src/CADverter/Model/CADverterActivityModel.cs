@@ -251,7 +251,7 @@ namespace UnifiedGUI.CADverter.Model
 
 			if (model != null)
 			{
-				// JIRA: 4.59.155 - modified to have Yes/No dialog
+				// The translation is confirmed in a Yes/No dialog
 				var confirmDialog = new ConfirmTranslationViewModel(model);
 
 				// ShowDialog returns bool?, so a dialog closed without an answer (null) cancels
