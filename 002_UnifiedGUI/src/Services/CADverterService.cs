@@ -519,7 +519,7 @@ namespace UnifiedGUI.Services
                         string header = sr.ReadLine();
                         if (!string.IsNullOrWhiteSpace(header))
                         {
-                            // check for DWF/Virtock
+                            // check for DWF/VRML
                             if (header.Contains("VRML"))
                             {
                                 // VRML-headed text is deliberately left unrecognised even when the
