@@ -19,7 +19,7 @@ namespace UnifiedGUI.Services
         ICADverter GetReadLegForFile(string fileName);
         ICADverter GetReadLegForName(string CADFormat);
         ICADverter GetWriteLegForName(string CADFormat);
-        ICADverter GetWriteLegTitleForName(string CADFormat);
+        ICADverter GetWriteLegTitleForName(string title);
         /// <summary>
         /// Direct translator for this exact read and write format pair.
         /// </summary>

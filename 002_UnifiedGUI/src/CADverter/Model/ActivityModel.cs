@@ -713,14 +713,14 @@ namespace UnifiedGUI.CADverter.Model
         /// Determines if the current activity matches the given file and translator
         /// </summary>
         /// <param name="fileName">The filename</param>
-        /// <param name="translatorFormat">The translator format</param>
+        /// <param name="translatorName">The translator name</param>
         /// <returns>true, if the current activity matches the given parameters</returns>
-        protected bool IsMatched(string fileName, string translatorFormat)
+        protected bool IsMatched(string fileName, string translatorName)
         {
             // Matches only when the translator name and full path are equal and the input's last
             // write time still equals the stored date. The path comparison is an exact,
             // case-sensitive string compare. A null stored or given name makes GetFullPath throw.
-            if (_translatorName == translatorFormat &&
+            if (_translatorName == translatorName &&
                 Path.GetFullPath(_fileName) == Path.GetFullPath(fileName))
                 return _fileDate.Equals(File.GetLastWriteTime(fileName));
 
@@ -732,9 +732,9 @@ namespace UnifiedGUI.CADverter.Model
         /// then the activity ID. Returns null, after logging, when the translator or either path is
         /// null.
         /// </summary>
-        protected List<string> GetCommands(string input, string output, string CADverter)
+        protected List<string> GetCommands(string input, string output, string translatorName)
         {
-            if (CADverter == null)
+            if (translatorName == null)
             {
                 ServiceLocator.Log.Debug("No translator in GetCommands for activity: " + ModelName + ", ID=" + _ID.ToString());
                 return null;
@@ -748,7 +748,7 @@ namespace UnifiedGUI.CADverter.Model
 
             return new List<string> { 
                 Path.Combine(Paths.BinPath, "cad_run.cmd"),
-                CADverter,
+                translatorName,
                 "-i", SingleCommand(input),
                 "-o", SingleCommand(output), "confirm",
                 _ID.ToString() };

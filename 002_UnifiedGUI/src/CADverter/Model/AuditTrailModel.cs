@@ -130,7 +130,7 @@ namespace UnifiedGUI.CADverter.Model
             ZipTask zip = new ZipTask(_activity.DisplayName + ": Audit Trail", filesarray, zipTitlearray, _auditFile);
 
             // The temporary command files are removed only once the zip has finished.
-            zip.Completed += (ITask) => {
+            zip.Completed += (task) => {
                 File.Delete(cmdFile);
 
                 if (!string.IsNullOrEmpty(cmdFileP))

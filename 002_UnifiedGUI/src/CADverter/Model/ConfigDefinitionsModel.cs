@@ -224,11 +224,11 @@ namespace UnifiedGUI.CADverter.Model
             string list = IsDirect ? _filterWrite : _filter;
             if (!string.IsNullOrEmpty(list))
             {
-                var list2 = list.Split(',');
-                for (int i = 1; i < list2.Length; ++i)
+                var filterParts = list.Split(',');
+                for (int i = 1; i < filterParts.Length; ++i)
                 {
                     // "STEP,stp,step" gives "All Files|*.*|STEP|*.stp|STEP|*.step".
-                    filter += ("|" + list2[0] + (list2[i].StartsWith("_") ? "|" : "|*.") + list2[i]);
+                    filter += ("|" + filterParts[0] + (filterParts[i].StartsWith("_") ? "|" : "|*.") + filterParts[i]);
                 }
             }
             return filter;
@@ -422,35 +422,35 @@ namespace UnifiedGUI.CADverter.Model
             {
                 // Environment variables in every attribute are expanded before use, e.g. "%TEMP%"
                 // becomes the temp folder.
-                string value2 = Environment.ExpandEnvironmentVariables(xml.Value);
+                string attributeValue = Environment.ExpandEnvironmentVariables(xml.Value);
                 switch (xml.Name)
                 {
                     case A_NAME:
-                        name = value2;
+                        name = attributeValue;
                         break;
                     case A_DESC:
-                        description = value2;
+                        description = attributeValue;
                         break;
                     case A_TYPE:
-                        type = value2;
+                        type = attributeValue;
                         break;
                     case A_WHEN:
-                        when = value2;
+                        when = attributeValue;
                         break;
                     case A_COMMAND:
-                        command = value2;
+                        command = attributeValue;
                         break;
                     case A_CTRUE:
-                        commandTrue = value2;
+                        commandTrue = attributeValue;
                         break;
                     case A_CFALSE:
-                        commandFalse = value2;
+                        commandFalse = attributeValue;
                         break;
                     case A_VALUE:
-                        value = value2;
+                        value = attributeValue;
                         break;
                     case A_DEFAULT:
-                        defaultValue = value2;
+                        defaultValue = attributeValue;
                         break;
                     default:
                         throw new Exception("Error processing " + xml.BaseURI + " (unknown attribute: " + xml.Name + ")");

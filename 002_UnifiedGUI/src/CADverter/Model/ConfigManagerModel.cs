@@ -406,7 +406,7 @@ namespace UnifiedGUI.CADverter.Model
 
             // The active name is read first because the loop below removes the active object from
             // ConfigOptions.
-            string ative = _selectedCadverter.ActiveConfig.Name;
+            string activeName = _selectedCadverter.ActiveConfig.Name;
             // The loop goes downward and stops before index 0, so the first entry, the default,
             // always stays and RemoveAt does not shift entries still to be visited.
             for (int i = _selectedCadverter.ConfigOptions.Count - 1; i > 0; --i)
@@ -429,7 +429,7 @@ namespace UnifiedGUI.CADverter.Model
                     _selectedCadverter.ConfigOptions.Add(options);
                     // The active set is matched by name, because the objects were removed and
                     // added back.
-                    if (options.Name == ative)
+                    if (options.Name == activeName)
                     {
                         _selectedCadverter.ActiveConfig = options;
                     }

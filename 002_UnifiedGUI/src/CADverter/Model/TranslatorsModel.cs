@@ -181,9 +181,9 @@ namespace UnifiedGUI.CADverter.Model
         /// <summary>
         /// The write leg whose title is the given name, as direct translator groups are named.
         /// </summary>
-        public ICADverter GetWriteLegTitleForName(string CADFormat)
+        public ICADverter GetWriteLegTitleForName(string title)
         {
-            return _writeLegs.FirstOrDefault(c => c.Name == CADFormat);
+            return _writeLegs.FirstOrDefault(c => c.Name == title);
         }
 
         public ICADverter GetDirectTranslator(string readFormat, string writeFormat)

@@ -10,7 +10,7 @@ namespace UnifiedGUI.CADverter.ViewModel
         private readonly IConfigDefinition _config;
         private readonly OptionsTableControlViewModel _optionsViewModel;
         private IUserOptions _userOptions;
-        private RelayCommand _resetCommand;
+        private RelayCommand _reloadCommand;
         private RelayCommand _clearCommand;
         private RelayCommand _applyCommand;
 
@@ -44,7 +44,7 @@ namespace UnifiedGUI.CADverter.ViewModel
         {
             get
             {
-                return _resetCommand ?? (_resetCommand = new RelayCommand(
+                return _reloadCommand ?? (_reloadCommand = new RelayCommand(
                     param => this.OnReload(),
                     param => this.CanReload()));
             }

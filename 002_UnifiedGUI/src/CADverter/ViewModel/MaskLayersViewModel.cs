@@ -51,7 +51,7 @@ namespace UnifiedGUI.CADverter.ViewModel
             bool isOnAll = String.IsNullOrWhiteSpace(value) || value.StartsWith("ON ALL LAY");
             string[] minMax = range.Split(',');
 
-            int value1;
+            int position;
             int start = int.Parse(minMax[0]);
             while (start <= int.Parse(minMax[1]))
             {
@@ -64,16 +64,16 @@ namespace UnifiedGUI.CADverter.ViewModel
             }
             // The exception list follows the first ';', after the next "LAY" and the space after
             // it, e.g. "OFF ALL LAYS; ON LAY 3,17" turns on 3 and 17.
-            value1 = value == null ? -1 : value.IndexOf(';');
-            if (value1 > 0)
+            position = value == null ? -1 : value.IndexOf(';');
+            if (position > 0)
             {
-                value1 = value.IndexOf("LAY", value1);
-                if (value1 > 0)
+                position = value.IndexOf("LAY", position);
+                if (position > 0)
                 {
-                    value1 = value.IndexOf(" ", value1);
-                    if (value1 > 0 && value1 + 1 < value.Length)
+                    position = value.IndexOf(" ", position);
+                    if (position > 0 && position + 1 < value.Length)
                     {
-                        string[] values = value.Substring(value1 + 1).Trim().Split(',');
+                        string[] values = value.Substring(position + 1).Trim().Split(',');
                         int index;
                         foreach (string addr in values)
                         {
