@@ -189,7 +189,7 @@ namespace UnifiedGUI.FileBrowser.Model
         /// </summary>
         private void AddCaddsFiles(DirectoryInfo dirInfo, string name, BackgroundWorker w, DoWorkEventArgs a)
         {
-            string caseInsensName = name == null ? "" : name + ".";
+            string childNamePrefix = name == null ? "" : name + ".";
             string type = null;
             // Lower is better. _db=1, _ps=2, _fd=3, _pd=4; 5 means no marker found. The best
             // marker in the folder sets the type, whatever order the files come in.
@@ -288,7 +288,7 @@ namespace UnifiedGUI.FileBrowser.Model
                             break;
                         }
                         if (ShowHidden || !subDir.Attributes.HasFlag(FileAttributes.Hidden))
-                            AddCaddsFiles(subDir, caseInsensName + subDir.Name.ToUpper(), w, a);
+                            AddCaddsFiles(subDir, childNamePrefix + subDir.Name.ToUpper(), w, a);
                     }
                     catch { }
                 }

@@ -98,15 +98,15 @@ namespace UnifiedGUI.FileBrowser.Model
             _filters = new ReadOnlyCollection<FileFilterModel>(flist);
 
             IPropertyService ips = ServiceLocator.Property;
-            string fs2 = ips.Get<string>(FILE_FILTER);
-            if (!String.IsNullOrWhiteSpace(fs2))
+            string savedFilter = ips.Get<string>(FILE_FILTER);
+            if (!String.IsNullOrWhiteSpace(savedFilter))
             {
                 // The saved filter is matched by its ToString text. If the supplied filters change
                 // between sessions and the text no longer matches, the index stays -1 and the
                 // fallback below applies.
                 for (int i = 0; i < flist.Count; i++)
                 {
-                    if (flist[i].ToString() == fs2)
+                    if (flist[i].ToString() == savedFilter)
                     {
                         // Set through the property so the static filter on BrowserItemBase is
                         // applied before any folder lists its files.
@@ -234,10 +234,10 @@ namespace UnifiedGUI.FileBrowser.Model
                 if (app.AllowsMultipleFiles)
                 {
                     // Concatenate the quoted file names into a single set separated with spaces
-                    string fns1 = String.Join(" ", fns.Where(f => !String.IsNullOrWhiteSpace(f)).Select(f => "\"" + f + "\""));
-                    if (!String.IsNullOrWhiteSpace(fns1))
+                    string quotedFileNames = String.Join(" ", fns.Where(f => !String.IsNullOrWhiteSpace(f)).Select(f => "\"" + f + "\""));
+                    if (!String.IsNullOrWhiteSpace(quotedFileNames))
                     {
-                        ServiceLocator.Process.RunProcess(app.FullPath, app.WorkingDirectory, app.CommandLine, fns1);
+                        ServiceLocator.Process.RunProcess(app.FullPath, app.WorkingDirectory, app.CommandLine, quotedFileNames);
                     }
                 }
                 else

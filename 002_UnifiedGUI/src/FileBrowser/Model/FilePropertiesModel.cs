@@ -31,9 +31,9 @@ namespace UnifiedGUI.FileBrowser.Model
       {
         // The translator name is preferred; the general file type name is used only when no read
         // translator matches.
-        string format = CADverterService.GetReadTranslatorForFile((_info as FileInfo).FullName);
+        string format = CADverterService.GetReadTranslatorForFile(_info.FullName);
         if (string.IsNullOrEmpty(format))
-          format = CADverterService.GetFileTypeName((_info as FileInfo).FullName);
+          format = CADverterService.GetFileTypeName(_info.FullName);
         _CADType = format;
       }
       else

@@ -64,7 +64,7 @@ namespace UnifiedGUI.FileBrowser.ViewModel
 
 		#region Command Methods
 
-		private bool CanRemove()
+		private bool HasSelectedItem()
 		{
 			return null != _selectedItem;
 		}
@@ -86,7 +86,7 @@ namespace UnifiedGUI.FileBrowser.ViewModel
 			{
 				if (_RemoveCommand == null)
 					_RemoveCommand = new RelayCommand((param) => OnRemove(),
-															 (param) => CanRemove());
+															 (param) => HasSelectedItem());
 			 
 				return _RemoveCommand;
 			}
@@ -101,7 +101,7 @@ namespace UnifiedGUI.FileBrowser.ViewModel
 			{
 				if (_BrowseFilesCommand == null)
 					_BrowseFilesCommand = new RelayCommand((param) => OnBrowseFiles(),
-															 (param) => CanRemove());
+															 (param) => HasSelectedItem());
 
 				return _BrowseFilesCommand;
 			}
@@ -116,7 +116,7 @@ namespace UnifiedGUI.FileBrowser.ViewModel
 			{
 				if (_BrowsePathsCommand == null)
 					_BrowsePathsCommand = new RelayCommand((param) => OnBrowsePaths(),
-															 (param) => CanRemove());
+															 (param) => HasSelectedItem());
 
 				return _BrowsePathsCommand;
 			}
@@ -142,7 +142,7 @@ namespace UnifiedGUI.FileBrowser.ViewModel
 
 		private void OnRemove()
 		{
-			// The selection is not moved after removal, so CanRemove may still see the removed
+			// The selection is not moved after removal, so HasSelectedItem may still see the removed
 			// item.
 			_externalApps.Remove(_selectedItem);
 		}

@@ -133,15 +133,15 @@ namespace UnifiedGUI.TALLANEX.Model
 
 					// process may have stopped, so get the final component count
 					var comps = ServiceLocator.Cache.GetIVComponents(_activity.ID);
-					var commpsCount = comps.Length;
+					var componentCount = comps.Length;
 
-					ComponentCount.Invoke(this, new ComponentCountEventArgs(commpsCount));
-					ServiceLocator.Log.Debug($"Background components found: {commpsCount} (processed: {processedComponents.Count})");
+					ComponentCount.Invoke(this, new ComponentCountEventArgs(componentCount));
+					ServiceLocator.Log.Debug($"Background components found: {componentCount} (processed: {processedComponents.Count})");
 
-					if (commpsCount > 0)
+					if (componentCount > 0)
 					{
 						var i = 0;
-						foreach (var q in comps)
+						foreach (var componentName in comps)
 						{
 							if (_worker.CancellationPending)
 							{
@@ -149,15 +149,15 @@ namespace UnifiedGUI.TALLANEX.Model
 							}
 							// Progress is reported before each item, so with 4 components it goes
 							// 0, 25, 50, 75 and then 100 after the loop.
-							_worker.ReportProgress(100 * i++ / commpsCount);
+							_worker.ReportProgress(100 * i++ / componentCount);
 
-							if (!processedComponents.Contains(q))
+							if (!processedComponents.Contains(componentName))
 							{
-								ComponentProcessed.Invoke(this, new ComponentProcessedEventArgs(q));
+								ComponentProcessed.Invoke(this, new ComponentProcessedEventArgs(componentName));
 							}
 						}
 
-						_worker.ReportProgress(100 * i / commpsCount);
+						_worker.ReportProgress(100 * i / componentCount);
 					}
 				}
 

@@ -417,13 +417,13 @@ namespace UnifiedGUI.TALLANEX.Model
          {
             // True until the current node is passed among the siblings; only siblings after it are
             // searched.
-            bool foundMyParent = true;
+            bool nodeNotPassed = true;
             
             foreach (var child in parent.Children)
             {
                if (child is TALLANEXTreeNode)
                {
-                  if (!foundMyParent)
+                  if (!nodeNotPassed)
                   {
                      if (IsNodeMatched(child as TALLANEXTreeNode))
                      {
@@ -439,7 +439,7 @@ namespace UnifiedGUI.TALLANEX.Model
                   }
                   else if (ReferenceEquals(child, node))
                   {
-                     foundMyParent = false;
+                     nodeNotPassed = false;
                   }
                }
             }
@@ -457,7 +457,7 @@ namespace UnifiedGUI.TALLANEX.Model
 
          if (parent != null)
          {
-            bool foundMyParent = true;
+            bool nodeNotPassed = true;
             
             for (int n = parent.Children.Count - 1; n >= 0; n--)
             {
@@ -465,7 +465,7 @@ namespace UnifiedGUI.TALLANEX.Model
 
                if (child is TALLANEXTreeNode)
                {
-                  if (!foundMyParent)
+                  if (!nodeNotPassed)
                   {
                      var searchNode = SearchForPreviousNode((TALLANEXTreeNode)child);
 
@@ -481,7 +481,7 @@ namespace UnifiedGUI.TALLANEX.Model
                   }
                   else if (ReferenceEquals(child, node))
                   {
-                     foundMyParent = false;
+                     nodeNotPassed = false;
                   }
                }
             }

@@ -236,7 +236,7 @@ namespace UnifiedGUI.TALLANEX.Model
             if (obj.HasChildren())
             {
                 writer.WriteStartElement("children");
-                foreach (PSOInstance inst in (obj as PSOObject).Children)
+                foreach (PSOInstance inst in obj.Children)
                 {
                     writer.WriteStartElement("child");
                     writer.WriteAttributeString("id", inst.Name);
@@ -276,7 +276,7 @@ namespace UnifiedGUI.TALLANEX.Model
             if (obj.HasChildren())
             {
                 writer.WriteStartElement("children");
-                foreach (PSOInstance inst in (obj as PSOObject).Children)
+                foreach (PSOInstance inst in obj.Children)
                 {
                     writer.WriteStartElement("child");
                     writer.WriteAttributeString("id", inst.Name);

@@ -1271,8 +1271,7 @@ namespace UnifiedGUI.TALLANEX.Model
                // The event is reset before the read starts so StopLoading can wait for this read's
                // completion handler.
                _generatingFilesEvent.Reset();
-               CADverterTranslationModel theModel = new CADverterTranslationModel(_translations, null, null, activity);
-               theModel.ReadStructure(ReadCompletedHandler);
+               new CADverterTranslationModel(_translations, null, null, activity).ReadStructure(ReadCompletedHandler);
             }
          }
          error = "";

@@ -290,7 +290,7 @@ namespace UnifiedGUI.TALLANEX.Model
                 }
             }
 
-            _children.Add((IDXNTreeNode)TreeNodeFactory.CreateTreeNode(fileName, this));
+            _children.Add(TreeNodeFactory.CreateTreeNode(fileName, this));
             IsModified = true;
             return true;
         }
@@ -300,7 +300,7 @@ namespace UnifiedGUI.TALLANEX.Model
             IComponentNode node = new AssemblyComponentTreeNode(_pso.ObjectName + " (geometry)", this);
             // The insert runs on the UI dispatcher because the bound ObservableCollection must
             // change on that thread. Index 0 keeps the geometry node first.
-            ServiceLocator.Dispatcher.Invoke(new Action(() => _children.Insert(0, (IDXNTreeNode)node)));
+            ServiceLocator.Dispatcher.Invoke(new Action(() => _children.Insert(0, node)));
             return node;
         }
 
@@ -324,11 +324,11 @@ namespace UnifiedGUI.TALLANEX.Model
         private void LoadChildren()
         {
             foreach (var c in _pso.Child.Children) {
-                _children.Add((IDXNTreeNode) TreeNodeFactory.CreateTreeNode(_instanceNameHelper, _objectNameHelper, c, _activityID, this));
+                _children.Add(TreeNodeFactory.CreateTreeNode(_instanceNameHelper, _objectNameHelper, c, _activityID, this));
             }
 
             foreach (var file in _pso.Child.AttachedFiles) {
-                _children.Add((IDXNTreeNode)TreeNodeFactory.CreateTreeNode(file, this));
+                _children.Add(TreeNodeFactory.CreateTreeNode(file, this));
             }
         }
 

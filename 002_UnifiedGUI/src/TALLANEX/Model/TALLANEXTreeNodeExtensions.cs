@@ -17,7 +17,7 @@ namespace UnifiedGUI.TALLANEX.Model
             return CreateObject(root);
         }
 
-        public static PSOObject ExportToPSOObject(this TALLANEXTreeNode root, ExportNodeOption nodeOption, bool isAssemblySpace, int[] ids, PSOAttribute _readCode)
+        public static PSOObject ExportToPSOObject(this TALLANEXTreeNode root, ExportNodeOption nodeOption, bool isAssemblySpace, int[] ids, PSOAttribute readCode)
         {
             // Exporting everything in local space without an ID filter is the same as a plain
             // conversion, so no new objects are built.
@@ -30,7 +30,7 @@ namespace UnifiedGUI.TALLANEX.Model
                 new Dictionary<string, PSOObject>(),
                 isAssemblySpace,
                 ids,
-                _readCode);
+                readCode);
         }
 
         /// <summary>
@@ -115,7 +115,7 @@ namespace UnifiedGUI.TALLANEX.Model
             IDictionary<string, PSOObject> objStore,
             bool isAssemblySpace,
             int[] ids,
-            PSOAttribute _readCode)
+            PSOAttribute readCode)
         {
             PSOObject psoObject = null;
             // Only the top object in assembly space, seen while the store is still empty, gives
@@ -132,9 +132,9 @@ namespace UnifiedGUI.TALLANEX.Model
             psoObject = new PSOObject(nodeName);
             // The read code attribute goes only on the top object; its copied
             // TS_ATTR_READ_LEG_CODE attribute is then skipped so it is not doubled.
-            if (objStore.Count == 0 && _readCode != null)
+            if (objStore.Count == 0 && readCode != null)
             {
-                psoObject.Attributes.Add(_readCode);
+                psoObject.Attributes.Add(readCode);
                 readCodeAdded = true;
             }
 

@@ -658,11 +658,11 @@ namespace UnifiedGUI.TALLANEX.ViewModel
             {
                 if(_selectCommand == null)
                 {
-                    _selectCommand = new RelayCommand(oa =>
+                    _selectCommand = new RelayCommand(param =>
                         {
                             // A parameter that is not a string[] gives null, and the foreach then
                             // throws.
-                            string[] paths = (oa as string[]);
+                            string[] paths = (param as string[]);
                             foreach(string path in paths)
                             {
                                 _model.SelectFile(path);

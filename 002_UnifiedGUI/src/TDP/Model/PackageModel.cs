@@ -95,18 +95,18 @@ namespace UnifiedGUI.TDP.Model
             {
                 // The old path is rebuilt from the current name, so it matches _tdpFileName only
                 // if the package lives in _packageDir.
-                string oldName = Path.Combine(_packageDir, $"{_name}{TDP_EXT}");
+                string oldFileName = Path.Combine(_packageDir, $"{_name}{TDP_EXT}");
                 SetUniqueName(name);
                 // SetUniqueName may return the old path (for example after cleaning characters),
                 // in which case no move is needed.
-                if (_tdpFileName != oldName)
+                if (_tdpFileName != oldFileName)
                 {
                     try
                     {
                         // Only rename if the new file doesn't exist
-                        if (File.Exists(oldName) && !File.Exists(_tdpFileName))
+                        if (File.Exists(oldFileName) && !File.Exists(_tdpFileName))
                         {
-                            File.Move(oldName, _tdpFileName);
+                            File.Move(oldFileName, _tdpFileName);
                             _tdp.Rename(_tdpFileName);
                         }
                         // Also reports success when the old file is missing or the target exists;
@@ -118,7 +118,7 @@ namespace UnifiedGUI.TDP.Model
                         renameEx = ex;
                         // On failure the fields go back to the old name, and the exception is
                         // rethrown after the change notification below.
-                        _tdpFileName = oldName;
+                        _tdpFileName = oldFileName;
                         _name = Path.GetFileNameWithoutExtension(_tdpFileName);
                     }
                 }

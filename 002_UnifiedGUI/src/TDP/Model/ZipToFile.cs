@@ -413,11 +413,11 @@ namespace UnifiedGUI.TDP.Model
                 // Selects every entry below the given directory, sub-folders and their contents
                 // included, but not the directory entry itself; an empty directory gives an empty
                 // array.
-                ICollection<ZipEntry> c = zip.Entries.Where(e => e.FileName != directoryName && e.FileName.StartsWith(directoryName)).ToList();
+                ICollection<ZipEntry> entries = zip.Entries.Where(e => e.FileName != directoryName && e.FileName.StartsWith(directoryName)).ToList();
 
-                names = new string[c.Count];
+                names = new string[entries.Count];
                 int index = 0;
-                foreach (ZipEntry entry in c)
+                foreach (ZipEntry entry in entries)
                 {
                     names[index++] = entry.FileName;
                 }
