@@ -979,11 +979,11 @@ namespace UnifiedGUI.PDMExchange.Model
 			Status = @"Loading search definition...";
 			try
 			{
-				DataTable ds = _PDMExchangeClient.GetShapeSpaceParameters(@"filter");
+				DataTable table = _PDMExchangeClient.GetShapeSpaceParameters(@"filter");
 
-				if (ds != null)
+				if (table != null)
 				{
-					foreach(DataRow row in ds.Rows)
+					foreach(DataRow row in table.Rows)
 					{
 						// Every column is cast straight to string, so a DBNull in any of them
 						// throws and the whole definition load fails. IncompatableWith is a
@@ -1008,11 +1008,11 @@ namespace UnifiedGUI.PDMExchange.Model
 			Status = @"Loading search profiles...";
 			try
 			{
-				DataTable ds = _PDMExchangeClient.GetShapeSpaceParameters(@"findsimilars");
+				DataTable table = _PDMExchangeClient.GetShapeSpaceParameters(@"findsimilars");
 
-				if (ds != null)
+				if (table != null)
 				{
-					foreach (DataRow row in ds.Rows)
+					foreach (DataRow row in table.Rows)
 					{
 						// Only the first row marked FixedValues supplies the choices string, and
 						// null is returned if no row is marked.

@@ -72,11 +72,11 @@ namespace UnifiedGUI.PDMExchange.Model
                 // throws, and a repeated name throws on Add.
                 foreach (String setting in data[offset + 3].Split(';'))
                 {
-                    String[] a = setting.Split('=');
+                    String[] nameAndResult = setting.Split('=');
                     CADverterResult result;
-                    if (!Enum.TryParse(a[1], out result))
-                        throw new Exception("Invalid Component Result: " + a[1]);
-                    _componentResults.Add(a[0], result);
+                    if (!Enum.TryParse(nameAndResult[1], out result))
+                        throw new Exception("Invalid Component Result: " + nameAndResult[1]);
+                    _componentResults.Add(nameAndResult[0], result);
                 }
             }
         }
@@ -112,12 +112,12 @@ namespace UnifiedGUI.PDMExchange.Model
         /// </summary>
         public override string GetSaveData()
         {
-            String cr = "";
-            foreach (KeyValuePair<string, CADverterResult> kp in _componentResults)
-                cr += kp.Key + "=" + kp.Value.ToString() + ";";
+            String componentResults = "";
+            foreach (KeyValuePair<string, CADverterResult> component in _componentResults)
+                componentResults += component.Key + "=" + component.Value.ToString() + ";";
             // Strips the trailing separator so the last pair splits cleanly; with no components
             // the field stays empty and the reader skips it.
-            cr = cr.TrimEnd(';');
+            componentResults = componentResults.TrimEnd(';');
 
             return string.Join(",",
                     ActivityType.PDMExchange.ToString(),
@@ -125,7 +125,7 @@ namespace UnifiedGUI.PDMExchange.Model
                     _structureResult.ToString(),
                     _projectID,
                     _modelName,
-                    cr);
+                    componentResults);
         }
 
         public override bool IsMatched(ActivityType type, string fileName, string translatorName, string config, string[] options, int parentID)
@@ -196,8 +196,7 @@ namespace UnifiedGUI.PDMExchange.Model
         /// </summary>
         private Action<string, string, string> GetLoadComponent()
         {
-            object o = ServiceLocator.ViewPanel.ShowView("PDM-Exchange", false, "GetLoadComponentAction");
-            return o as Action<string, string, string>;
+            return ServiceLocator.ViewPanel.ShowView("PDM-Exchange", false, "GetLoadComponentAction") as Action<string, string, string>;
         }
 
         /// <summary>

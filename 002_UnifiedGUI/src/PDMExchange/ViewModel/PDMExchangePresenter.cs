@@ -462,7 +462,7 @@ namespace UnifiedGUI.PDMExchange.ViewModel
     {
         readonly PDMExchangeModel _model;
         string[] _similarProfiles;
-        RelayCommand _searchCommand;
+        RelayCommand _searchHomeCommand;
         RelayCommand _searchBackCommand;
         RelayCommand _searchNextCommand;
         readonly List<ISearchPage> _pages = new List<ISearchPage>();
@@ -541,7 +541,7 @@ namespace UnifiedGUI.PDMExchange.ViewModel
         {
             get
             {
-                return _searchCommand ?? (_searchCommand = new RelayCommand(
+                return _searchHomeCommand ?? (_searchHomeCommand = new RelayCommand(
                     param => NewSearch(),
                     param => CanMoveBack));
             }
@@ -688,7 +688,7 @@ namespace UnifiedGUI.PDMExchange.ViewModel
         /// <summary>
         /// Drops every page after the current one before adding the new results page, so a search
         /// started from an earlier page replaces the forward history. Example: pages [options, A,
-        /// B] at index 1 gives lastIndex = 3 - 2 = 1, removing B, then adding C gives [options, A,
+        /// B] at index 1 gives laterPageCount = 3 - 2 = 1, removing B, then adding C gives [options, A,
         /// C] at index 2.
         /// </summary>
         void PerformSearch(DoWorkEventHandler workHandler, string title)
@@ -696,9 +696,9 @@ namespace UnifiedGUI.PDMExchange.ViewModel
             // Page with searching results
             ISearchPage resultsPage = new SearchResultsViewModel(this, title);
             // Remove pages above _pageIndex
-            var lastIndex = _pages.Count - (_pageIndex + 1);
-            if (lastIndex > 0)
-                _pages.RemoveRange(_pageIndex + 1, lastIndex);
+            var laterPageCount = _pages.Count - (_pageIndex + 1);
+            if (laterPageCount > 0)
+                _pages.RemoveRange(_pageIndex + 1, laterPageCount);
 
             // Add new results page
             _pages.Add(resultsPage);

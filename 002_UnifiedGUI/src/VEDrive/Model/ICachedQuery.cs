@@ -19,6 +19,6 @@ namespace UnifiedGUI.VEDrive.Model
         /// <summary>
         /// The function maps a query id to a status code and a time-left text.
         /// </summary>
-        void AddStatusUpdateFunc(Func<int, Tuple<int, string>> GetEstimatedTime);
+        void AddStatusUpdateFunc(Func<int, Tuple<int, string>> getCompletionStatus);
     }
 }

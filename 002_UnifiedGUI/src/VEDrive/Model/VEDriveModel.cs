@@ -242,9 +242,9 @@ namespace UnifiedGUI.VEDrive.Model
           try
           {
             // if query is successful a Query ID should be returned
-            var queryIdString = VEDriveXML.ProcessQueryInfo(xml);
+            var queryInfo = VEDriveXML.ProcessQueryInfo(xml);
 
-            var cachedQuery = new CachedQuery(queryIdString.Item1, queryIdString.Item2, queryIdString.Item3);
+            var cachedQuery = new CachedQuery(queryInfo.Item1, queryInfo.Item2, queryInfo.Item3);
             // The new query tracks its completion by polling the service through this function.
             cachedQuery.AddStatusUpdateFunc(id => _VEDriveClient.GetCompletionStatus(id));
 

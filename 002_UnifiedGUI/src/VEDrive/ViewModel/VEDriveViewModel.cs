@@ -135,12 +135,12 @@ namespace UnifiedGUI.VEDrive.ViewModel
             set
             {
                 _selectedQuery = value;
-                var t = _selectedQuery as ICachedQuery;
-                if (t != null)
+                var query = _selectedQuery as ICachedQuery;
+                if (query != null)
                 {
-                    if (t.IsCompleted)
+                    if (query.IsCompleted)
                     {
-                        _model.LoadQuery(t.Id, t.RefFile, t.QueryString);
+                        _model.LoadQuery(query.Id, query.RefFile, query.QueryString);
                     }
                     else _model.ClearQuery();
                 }

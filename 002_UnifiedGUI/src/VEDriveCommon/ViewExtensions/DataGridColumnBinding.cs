@@ -28,10 +28,8 @@ namespace UnifiedGUI.VEDriveCommon.ViewExtensions
     private static void BindableColumnsPropertyChanged(
       DependencyObject source, DependencyPropertyChangedEventArgs e)
     {
-      // Despite its name, the second variable holds the new column collection, which replaces the
-      // grid's columns.
       var oControl = source as DataGrid;
-      var oOldColumns = e.NewValue as ObservableCollection<DataGridColumn>;
+      var oNewColumns = e.NewValue as ObservableCollection<DataGridColumn>;
 
       if (oControl != null)
       {
@@ -39,12 +37,12 @@ namespace UnifiedGUI.VEDriveCommon.ViewExtensions
         // grid with no columns.
         oControl.Columns.Clear();
 
-        if (oOldColumns != null)
+        if (oNewColumns != null)
         {
           
             // Later changes to the collection are not tracked; only the columns present when the
             // property is set are copied.
-            foreach (var oElement in oOldColumns) oControl.Columns.Add(oElement);
+            foreach (var oElement in oNewColumns) oControl.Columns.Add(oElement);
         }
       }
     }
