@@ -1058,11 +1058,11 @@ namespace UnifiedGUI.Model
             gridLengths = new double[2 + (this.IsFirstSplit ? 2 : 0) + (this.IsLastSplit ? 2 : 0)];
 
             //check the orientation and if first and last splits exist
-            bool hLayout = this.Orientation.Equals(Orientation.Vertical);
+            bool isVertical = this.Orientation.Equals(Orientation.Vertical);
 
             if (this.IsFirstSplit) //these four always in order of appearance
             {
-               if (hLayout)
+               if (isVertical)
                {
                   foreach (ISplitPanel panel in this.NWPanels)
                   {
@@ -1093,7 +1093,7 @@ namespace UnifiedGUI.Model
             }
             else
             {
-               if (hLayout)
+               if (isVertical)
                {
                   foreach (ISplitPanel panel in this.WPanels)
                   {
@@ -1113,7 +1113,7 @@ namespace UnifiedGUI.Model
 
             if (this.IsLastSplit)
             {
-               if (hLayout)
+               if (isVertical)
                {
                   foreach (ISplitPanel panel in this.NEPanels)
                   {
@@ -1144,7 +1144,7 @@ namespace UnifiedGUI.Model
             }
             else
             {
-               if (hLayout)
+               if (isVertical)
                {
                   foreach (ISplitPanel panel in this.EPanels)
                   {
@@ -1202,7 +1202,7 @@ namespace UnifiedGUI.Model
          SetPanelOrder();
       }
 
-      public void OnVerticle()
+      public void OnVertical()
       {
          Orientation = Orientation.Vertical;
 
@@ -1236,10 +1236,10 @@ namespace UnifiedGUI.Model
       public bool CanShiftLeft(object param)
       {
          object[] p = param as object[];
-         ObservableCollection<ISplitPanel> c = (p[0] as ObservableCollection<ISplitPanel>);
-         ISplitPanel x = (p[1] as ISplitPanel);
+         ObservableCollection<ISplitPanel> collection = (p[0] as ObservableCollection<ISplitPanel>);
+         ISplitPanel thePanel = (p[1] as ISplitPanel);
 
-         if (c.IndexOf(x) > 0)
+         if (collection.IndexOf(thePanel) > 0)
          {
             return true;
          }
@@ -1261,10 +1261,10 @@ namespace UnifiedGUI.Model
       public bool CanShiftRight(object param)
       {
          object[] p = param as object[];
-         ObservableCollection<ISplitPanel> c = (p[0] as ObservableCollection<ISplitPanel>);
-         ISplitPanel x = (p[1] as ISplitPanel);
+         ObservableCollection<ISplitPanel> collection = (p[0] as ObservableCollection<ISplitPanel>);
+         ISplitPanel thePanel = (p[1] as ISplitPanel);
 
-         if (c.IndexOf(x) < (c.Count - 1))
+         if (collection.IndexOf(thePanel) < (collection.Count - 1))
          {
             return true;
          }
@@ -1676,7 +1676,7 @@ namespace UnifiedGUI.Model
                   panelOrderStrings[ipos++] = NPanels[ip].Name;
                }
             }
-            else // must be verticle and not first split
+            else // must be vertical and not first split
             {
                for (int ip = 0; ip < WPanels.Count<ISplitPanel>(); ip++)
                {
@@ -1713,7 +1713,7 @@ namespace UnifiedGUI.Model
                   panelOrderStrings[ipos++] = SPanels[ip].Name;
                }
             }
-            else // must be verticle and not last split
+            else // must be vertical and not last split
             {
                for (int ip = 0; ip < EPanels.Count<ISplitPanel>(); ip++)
                {
@@ -1778,12 +1778,12 @@ namespace UnifiedGUI.Model
          {
             try
             {
-               IEnumerable<ISplitPanel> theNamedPanel = _panels.Where(p => p.Key.Name == layout.PanelName(ip)).Select(p => p.Key); ;
-               if (theNamedPanel.Count<ISplitPanel>() == 0)
+               IEnumerable<ISplitPanel> namedPanels = _panels.Where(p => p.Key.Name == layout.PanelName(ip)).Select(p => p.Key); ;
+               if (namedPanels.Count<ISplitPanel>() == 0)
                {
                   continue;
                }
-               ISplitPanel panel = theNamedPanel.Single<ISplitPanel>();
+               ISplitPanel panel = namedPanels.Single<ISplitPanel>();
 
                //panels used by the layout need to be visible
                if (!AllPanels.Contains(panel))

@@ -386,11 +386,11 @@ namespace UnifiedGUI.Services
             {
                 // With no extension, only the case-sensitive CADDS names are matched here. Case
                 // differs from IsCADDS, which lower-cases the name first.
-                string ext = Path.GetFileName(fileName);
-                switch (ext.Length)
+                string name = Path.GetFileName(fileName);
+                switch (name.Length)
                 {
                     case 3:
-                        switch (ext)
+                        switch (name)
                         {
                             case "_pd": return CADFormat.CADDS;
                             case "_ps": return CADFormat.CADDS_PS;

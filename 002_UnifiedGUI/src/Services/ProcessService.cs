@@ -38,9 +38,7 @@ namespace UnifiedGUI.Services
 
             ServiceLocator.Log.Information("Running external process: " + name + " " + info.Arguments);
 
-            Process p = Process.Start(info);
-
-            return p;
+            return Process.Start(info);
         }
 
         public Process RunProcess(String name, String cmdLine, EventHandler exitHandler)

@@ -172,7 +172,7 @@ namespace UnifiedGUI.ViewExtensions
 
 			public bool ReceiveWeakEvent(System.Type managerType, object sender, System.EventArgs e)
 			{
-				this.HandleCollectionChanged(sender as IList, e as NotifyCollectionChangedEventArgs);
+				this.HandleCollectionChanged(sender, e as NotifyCollectionChangedEventArgs);
 
 				// Returning true tells the event manager the event was handled.
 				return true;
@@ -241,7 +241,7 @@ namespace UnifiedGUI.ViewExtensions
 					// Reset carries no item details, so the other list is rebuilt completely from
 					// the list that raised it.
 					case NotifyCollectionChangedAction.Reset:
-						this.UpdateListsFromSource(sender as IList);
+						this.UpdateListsFromSource(source);
 
 						break;
 				}

@@ -57,13 +57,13 @@ namespace UnifiedGUI.ViewExtensions
                 // without this the tree never reports user selection.
                 if (!_behaviors.ContainsKey(treeView))
                 {
-                    _behaviors.Add(treeView, new TreeViewSelectedItemBehavior(obj as TreeView));
+                    _behaviors.Add(treeView, new TreeViewSelectedItemBehavior(treeView));
                 }
 
-                var view = _behaviors[treeView];
+                var behavior = _behaviors[treeView];
                 if (e.NewValue != null)
                 {
-                    view.ChangeSelectedItem(e.NewValue);
+                    behavior.ChangeSelectedItem(e.NewValue);
                 }
                 else
                 {

@@ -546,8 +546,7 @@ namespace UnifiedGUI.ViewModel
                 {
                     _verticalCommand = new RelayCommand(param =>
                      {
-                         // The model's method is named OnVerticle and is called by that name.
-                         _model.OnVerticle();
+                         _model.OnVertical();
                      },
                      param =>
                      {

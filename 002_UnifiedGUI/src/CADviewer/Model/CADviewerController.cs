@@ -137,9 +137,9 @@ namespace UnifiedGUI.CADviewer.Model
                     // when a configured file was used.
                     ServiceLocator.Log.Warning(string.Format("Failed to find the viewer plug-in (path={0})", catalogue != null ? catalogue.FullPath : ""));
                     ServiceLocator.Log.Debug("Exception: " + ce.Message);
-                    foreach (CompositionError ex in ce.Errors)
+                    foreach (CompositionError error in ce.Errors)
                     {
-                        ServiceLocator.Log.Debug("CompositionError Message: " + ex.Description);
+                        ServiceLocator.Log.Debug("CompositionError Message: " + error.Description);
                     }
                 }
             }
@@ -229,8 +229,7 @@ namespace UnifiedGUI.CADviewer.Model
         {
             try
             {
-                bool load = _renderer.Load(id, name, transform, showOnLoad, colour);
-                return load;
+                return _renderer.Load(id, name, transform, showOnLoad, colour);
             }
             catch (Exception ex)
             {
@@ -243,8 +242,7 @@ namespace UnifiedGUI.CADviewer.Model
         {
             try
             {
-                bool unload = _renderer.Unload(ids);
-                return unload;
+                return _renderer.Unload(ids);
             }
             catch (Exception ex)
             {
@@ -257,8 +255,7 @@ namespace UnifiedGUI.CADviewer.Model
         {
             try
             {
-                bool highlight = _renderer.Highlight(ids);
-                return highlight;                    
+                return _renderer.Highlight(ids);
             }    
             catch(Exception ex)
             {
@@ -271,8 +268,7 @@ namespace UnifiedGUI.CADviewer.Model
         {
             try
             { 
-                bool unhighlight = _renderer.Unhighlight(ids);
-                return unhighlight;
+                return _renderer.Unhighlight(ids);
             }
             catch (Exception ex)
             {
@@ -285,8 +281,7 @@ namespace UnifiedGUI.CADviewer.Model
         {
             try
             {
-                bool hide = _renderer.Hide(ids);
-                return hide;
+                return _renderer.Hide(ids);
             }
             catch (Exception ex)
             {
@@ -299,8 +294,7 @@ namespace UnifiedGUI.CADviewer.Model
         {
             try
             {
-                bool show = _renderer.Show(ids);
-                return show;
+                return _renderer.Show(ids);
             }
             catch (Exception ex)
             {
@@ -313,8 +307,7 @@ namespace UnifiedGUI.CADviewer.Model
         {
             try
             {
-                bool show = _renderer.Centre(ids);
-                return show;
+                return _renderer.Centre(ids);
             }
             catch (Exception ex)
             {
@@ -327,8 +320,7 @@ namespace UnifiedGUI.CADviewer.Model
         {
             try
             {
-                bool all = _renderer.ShowAll();
-                return all;
+                return _renderer.ShowAll();
             }
             catch (Exception ex)
             {

@@ -33,7 +33,7 @@ namespace UnifiedGUI.CADviewer.Model
             // Saved values are loaded without being sent to the viewer; nothing reaches the viewer
             // until ApplyChanges or Reset runs.
             LightIntensity = _propertyService.Get<float>(PROPERTY_LIGHT_INTENSITY, DEFAULT_LIGHT);
-            HighlightColour = _propertyService.Get<HighlightColourValue>(PROPERTY_HIGHLIGHT_COLOUR, HighlightColourValue.RED);
+            HighlightColour = _propertyService.Get<HighlightColourValue>(PROPERTY_HIGHLIGHT_COLOUR, DEFAULT_HIGHLIGHT);
             BackgroundUpper = _propertyService.Get<Color>(PROPERTY_BACKGROUND_UPPER, DEFAULT_UPPER);
             BackgroundLower = _propertyService.Get<Color>(PROPERTY_BACKGROUND_LOWER, DEFAULT_LOWER);
         }
@@ -49,7 +49,7 @@ namespace UnifiedGUI.CADviewer.Model
         public void Reset()
         {
             LightIntensity = DEFAULT_LIGHT;
-            HighlightColour = HighlightColourValue.RED;
+            HighlightColour = DEFAULT_HIGHLIGHT;
             BackgroundUpper = DEFAULT_UPPER;
             BackgroundLower = DEFAULT_LOWER;
             ApplyChanges();
