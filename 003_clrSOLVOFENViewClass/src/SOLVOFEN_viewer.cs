@@ -21,9 +21,9 @@ namespace clrSOLVOFENViewClass
     [Export(typeof(ICADviewer))]
     public unsafe partial class CadViewerAdapter : ICADviewer, IDisposable
     {
-        public virtual void RegisterEvent(EventHandler<CADviewerEventArgs> b)
+        public virtual void RegisterEvent(EventHandler<CADviewerEventArgs> callback)
         {
-            _callback = b;
+            _callback = callback;
         }
 
         /// <summary>
@@ -111,9 +111,7 @@ namespace clrSOLVOFENViewClass
         /// </summary>
         public bool FullScreen()  
         {
-            bool rvalue = false;
-
-            return rvalue;
+            return false;
             
         }
         
