@@ -110,6 +110,12 @@ namespace TDPManager.Tests
             Assert.Equal("2 KB", a.Size);
             Assert.NotEmpty(a.LastModified);
             Assert.True(!a.IsRoot && a.IsAttached && b.IsRoot && !b.IsAttached);
+
+            // A file added before the contents were first read is listed once, and is no root.
+            var tdp = new TechnicalDataPackage(tdpFile);
+            Assert.True(tdp.AddToPackage(MakeFile("c.txt"), ""));
+            Assert.Equal(new[] { "a.txt", "b.txt", "c.txt" }, tdp.Contents.Select(e => e.Name).OrderBy(n => n));
+            Assert.False(tdp.IsRoot("c.txt"));
         }
 
         [Fact]

@@ -106,6 +106,11 @@ namespace UnifiedGUI.Tests
             Assert.Equal(new[] { "a.txt", "b.txt" }, reopened.ActiveContents.Select(e => e.Name));
             Assert.False(reopened.ActiveContents[0].IsRoot || reopened.ActiveContents[0].IsAttached);
             Assert.True(reopened.ActiveContents[1].IsRoot && reopened.ActiveContents[1].IsAttached);
+
+            // A file added before the contents were first read is listed once.
+            var listed = new TDPModel(_packages).Packages.Single();
+            Assert.True(listed.AddFile(MakeFile("c.txt")));
+            Assert.Equal(new[] { "a.txt", "b.txt", "c.txt" }, listed.Contents.Select(e => e.Name));
         }
 
         [Fact]

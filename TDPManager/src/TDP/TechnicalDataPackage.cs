@@ -119,11 +119,12 @@ namespace TDPManager.TDP
         public bool AddToPackage(string name, Stream inputStream, DateTime modified)
         {
             var entry = new PackageEntry(name, inputStream.Length, modified, false);
+            // The first entry added to an empty package becomes the root. Contents are read before
+            // the archive changes, so their first read does not list the new entry as well.
+            bool isRoot = Contents.Count == 0;
             if (!_tdpArchive.AddEntry(name, modified, inputStream))
                 return false;
 
-            // The first entry added to an empty package becomes the root.
-            bool isRoot = Contents.Count == 0;
             _manifest.AddEntry(name, isRoot);
             Contents.Add(entry);
             return true;
@@ -131,13 +132,13 @@ namespace TDPManager.TDP
 
         public bool AddToPackage(string file, string path)
         {
+            bool isRoot = Contents.Count == 0;
             if (!(_tdpArchive as IZipFile).AddEntry(file, path))
                 return false;
 
             var info = new FileInfo(file);
             // The name must match the archive entry name, so the manifest and the contents agree.
             string name = Path.Combine(path, Path.GetFileName(file));
-            bool isRoot = Contents.Count == 0;
 
             _manifest.AddEntry(name, isRoot);
             Contents.Add(
@@ -147,12 +148,13 @@ namespace TDPManager.TDP
         
         public bool AddDirectory(string directoryName, DateTime modified)
         {
+            var contents = Contents;
             if (!_tdpArchive.AddDirectory(directoryName))
                 return false;
 
             // Directories go into Contents but get no manifest record.
             var entry = new PackageEntry(directoryName, 0, modified, true);
-            Contents.Add(entry);
+            contents.Add(entry);
             return true;
         }
 

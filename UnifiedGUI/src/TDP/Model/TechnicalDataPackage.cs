@@ -91,14 +91,15 @@ namespace UnifiedGUI.TDP.Model
 
         public bool AddToPackage(string file, string path)
         {
+            // The first entry added to an empty package becomes the root. Contents are read before
+            // the archive changes, so their first read does not list the new entry as well.
+            bool isRoot = Contents.Count == 0;
             if (!(_tdpArchive as IZipFile).AddEntry(file, path))
                 return false;
 
             var info = new FileInfo(file);
             // The name must match the archive entry name, so the manifest and the contents agree.
             string name = Path.Combine(path, Path.GetFileName(file));
-            // The first entry added to an empty package becomes the root.
-            bool isRoot = Contents.Count == 0;
 
             _manifest.AddEntry(name, isRoot);
             Contents.Add(
@@ -108,12 +109,13 @@ namespace UnifiedGUI.TDP.Model
 
         public bool AddDirectory(string directoryName, DateTime modified)
         {
+            var contents = Contents;
             if (!_tdpArchive.AddDirectory(directoryName))
                 return false;
 
             // Directories go into Contents but get no manifest record.
             var entry = new PackageEntry(directoryName, 0, modified, true);
-            Contents.Add(entry);
+            contents.Add(entry);
             return true;
         }
 
