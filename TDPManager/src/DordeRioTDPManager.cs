@@ -421,6 +421,13 @@ namespace TDPManager.ViewModel
                             // new package is assigned.
                             OnPropertyChanged("FileName");
                         }
+                        catch (Exception exception)
+                        {
+                            _dispatcherService.BeginInvoke(() =>
+                                {
+                                    _dialogService.ShowErrorMessage("Failed to open package: " + initPath + "\n" + exception.Message, "Technical Data Package");
+                                });
+                        }
                         finally
                         {
                             // Cleared in finally, so a package that fails to load still leaves the
@@ -503,6 +510,13 @@ namespace TDPManager.ViewModel
                             _model.ActivePackage = _model.ActivePackage;
                         }
                     }
+                    catch (Exception exception)
+                    {
+                        _dispatcherService.BeginInvoke(() =>
+                            {
+                                _dialogService.ShowErrorMessage("Failed to delete entry: " + entry.Name + "\n" + exception.Message, "Technical Data Package");
+                            });
+                    }
                     finally
                     {
                         // Cleared in finally so a failed delete does not leave the busy flag set.
@@ -532,6 +546,13 @@ namespace TDPManager.ViewModel
                         try
                         {
                             _model.ExtractActiveContents(pathName);
+                        }
+                        catch (Exception exception)
+                        {
+                            _dispatcherService.BeginInvoke(() =>
+                                {
+                                    _dialogService.ShowErrorMessage("Failed to extract the package into: " + pathName + "\n" + exception.Message, "Technical Data Package");
+                                });
                         }
                         finally
                         {
