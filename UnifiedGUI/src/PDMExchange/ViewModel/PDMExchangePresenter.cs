@@ -705,13 +705,13 @@ namespace UnifiedGUI.PDMExchange.ViewModel
             Next();
 
             // The search runs on a background worker; RunWorkerCompleted raises on the thread that
-            // started it, so the results page is filled there. A failed search leaves Result
-            // unreadable, and an absent or non-list result is treated as no items.
+            // started it, so the results page is filled there. A failed search, whose Result can't
+            // be read, and an absent or non-list result are treated as no items.
             BackgroundWorker bw = new BackgroundWorker();
             bw.DoWork += workHandler;
             bw.RunWorkerCompleted += (s, a) =>
             {
-                resultsPage.SetResults(a.Result as IList<ISearchItem>);
+                resultsPage.SetResults(a.Error == null ? a.Result as IList<ISearchItem> : null);
                 OnPropertyChanged("ResultsCount");
             };
             bw.RunWorkerAsync();
