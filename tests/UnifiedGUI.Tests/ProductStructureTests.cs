@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -131,6 +132,22 @@ namespace UnifiedGUI.Tests
             Assert.True(moved.IsEquivalent(part.Transform));
             moved[9] += 0.001;
             Assert.False(moved.IsEquivalent(part.Transform));
+
+            // Placements are read and written with a decimal point whatever the culture.
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var placed = new PSOInstance("placed");
+                placed.SetTransform("1.5,0,0,0,1,0,0,0,1");
+                placed.SetPosition("0.25,0,0");
+                Assert.Equal("1.5,0,0,0,1,0,0,0,1", placed.Transform.ToMatrixString());
+                Assert.Equal("0.25,0,0", placed.Transform.ToPositionString());
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace UnifiedGUI.TALLANEX.Model
 {
@@ -185,8 +186,8 @@ namespace UnifiedGUI.TALLANEX.Model
             for (int n = 0; n < 9; n++)
             {
                 // A token that fails to parse leaves 0 in its slot, since TryParse writes its
-                // default on failure.
-                double.TryParse(tokens[n], out _transform[n]);
+                // default on failure. Files write numbers with a decimal point, whatever the culture.
+                double.TryParse(tokens[n], NumberStyles.Float, CultureInfo.InvariantCulture, out _transform[n]);
             }
         }
 
@@ -204,7 +205,7 @@ namespace UnifiedGUI.TALLANEX.Model
 
             for (int n = 0; n < 3; n++)
             {
-                double.TryParse(tokens[n], out _transform[9 + n]);
+                double.TryParse(tokens[n], NumberStyles.Float, CultureInfo.InvariantCulture, out _transform[9 + n]);
             }
         }
 
@@ -214,7 +215,7 @@ namespace UnifiedGUI.TALLANEX.Model
         public void SetScale(string data)
         {
             // An unparsable scale becomes 0 rather than keeping the default of 1.
-            double.TryParse(data, out _scale);
+            double.TryParse(data, NumberStyles.Float, CultureInfo.InvariantCulture, out _scale);
         }
 
         #endregion // Public Methods

@@ -97,9 +97,9 @@ namespace UnifiedGUI.TALLANEX.Model
             {
                 throw new ArgumentException("The transformation matrix has an invalid length.");
             }
-            // Uses the current culture's number format, so a culture with a decimal comma would
-            // mix with the comma separator.
-            return trans[0] + "," + trans[1] + "," + trans[2] + "," + trans[3] + "," + trans[4] + "," + trans[5] + "," + trans[6] + "," + trans[7] + "," + trans[8];
+            // Written with a decimal point whatever the culture, so a decimal comma never mixes
+            // with the comma separator.
+            return FormattableString.Invariant($"{trans[0]},{trans[1]},{trans[2]},{trans[3]},{trans[4]},{trans[5]},{trans[6]},{trans[7]},{trans[8]}");
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace UnifiedGUI.TALLANEX.Model
             {
                 throw new ArgumentException("The transformation matrix has an invalid length.");
             }
-            return trans[9] + "," + trans[10] + "," + trans[11];
+            return FormattableString.Invariant($"{trans[9]},{trans[10]},{trans[11]}");
         }
 
         #endregion
