@@ -376,7 +376,11 @@ namespace UnifiedGUI.Tests
                 TestServices.Dialog.DialogAnswer = dialog => null;
             }
 
+            // An options file that fails to read is left out, not listed with what was read before the fault.
+            string file = Directory.GetFiles(Paths.UserConfigPath, name + ".xml").Single();
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(file), "Broken.xml"), File.ReadAllText(file).Replace("</options>", "<unknown /></options>"));
             var stored = new TranslatorsModel(definitions, Paths.UserConfigPath).GetDirectTranslator("STEP", "JT");
+            Assert.DoesNotContain(stored.ConfigOptions, o => o.Name == "Broken");
             var options = stored.ConfigOptions.Single(o => o.Name == name);
             Assert.Equal(new[] { "tolerance\t0.5" }, options.GetCommands());
             using (var wizard = new ConfigWizardViewModel(stored.ConfigDefinition))

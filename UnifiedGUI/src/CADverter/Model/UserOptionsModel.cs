@@ -396,8 +396,12 @@ namespace UnifiedGUI.CADverter.Model
                     }
                 }
             }
-            catch
+            catch (Exception e)
             {
+                // An options file that can't be read whole is reported and left without its
+                // translator, so the caller skips it.
+                ServiceLocator.Log.Exception("Failed to read translator options: " + xmlFile, e);
+                _cadverter = null;
             }
             finally
             {
