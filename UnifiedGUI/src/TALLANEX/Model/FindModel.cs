@@ -200,6 +200,8 @@ namespace UnifiedGUI.TALLANEX.Model
 
             if (_root == null)
             {
+               // A build still running for the old root is cancelled, so its names don't come back.
+               _cancelBuild = true;
                _propertyNames.Clear();
                OnPropertyChanged("PropertyNames");
             }
