@@ -69,6 +69,16 @@ namespace UnifiedGUI.Tests
             Assert.True(TestServices.Dialog.LastDialogResult);
             Assert.Equal(typeof(FileBrowserTests).Assembly.Location, new ExternalAppModel(file).GetAppFromName("Viewer").FullPath);
 
+            // An edit is left out of the stored entry while the dialog is open, so Cancel drops it;
+            // OK writes it into that same entry.
+            var viewer = ExternalAppModel.Instance.GetAppFromName("Viewer");
+            manager = new ExternalAppViewModel();
+            manager.ExternalApps.Single(a => a.Name == "Viewer").CommandLine = "-edited";
+            Assert.Equal("", viewer.CommandLine);
+            manager.OKCommand.Execute(null);
+            Assert.Same(viewer, ExternalAppModel.Instance.GetAppFromName("Viewer"));
+            Assert.Equal("-edited", viewer.CommandLine);
+
             manager = new ExternalAppViewModel();
             manager.SelectedItem = manager.ExternalApps.Single(a => a.Name == "Viewer");
             manager.RemoveCommand.Execute(null);

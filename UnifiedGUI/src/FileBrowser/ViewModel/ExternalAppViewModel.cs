@@ -12,16 +12,23 @@ namespace UnifiedGUI.FileBrowser.ViewModel
 		private ObservableCollection<ExtAppItem> _externalApps;
 		private ExtAppItem _selectedItem;
 		private ExternalAppModel _model;
+		private Dictionary<ExtAppItem, ExtAppItem> _originals = new Dictionary<ExtAppItem, ExtAppItem>();
 
 		/// <summary>
-		/// Works on a copy of the stored list, so adds and removes stay local until OK and Cancel
-		/// leaves the model untouched.
+		/// Works on copies of the stored list and its entries, so adds, removes and edits stay local
+		/// until OK and Cancel leaves the model untouched.
 		/// </summary>
 		public ExternalAppViewModel()
 		{
 			_model = ExternalAppModel.Instance;
 
-            _externalApps = new ObservableCollection<ExtAppItem>(_model.ExternalApps);
+            _externalApps = new ObservableCollection<ExtAppItem>();
+			foreach (ExtAppItem app in _model.ExternalApps)
+			{
+				var copy = Copy(app, new ExtAppItem());
+				_originals.Add(copy, app);
+				_externalApps.Add(copy);
+			}
 			if (_externalApps.Count > 0)
 			{
 				// With an empty list nothing is selected, and Remove stays disabled.
@@ -174,7 +181,10 @@ namespace UnifiedGUI.FileBrowser.ViewModel
 			_model.ExternalApps.Clear();
 			foreach (ExtAppItem item in _externalApps)
 			{
-				_model.ExternalApps.Add(item);
+				// Edits go back into the stored entries, so whoever holds one (the ribbon's chosen
+				// application) keeps it.
+				ExtAppItem original;
+				_model.ExternalApps.Add(_originals.TryGetValue(item, out original) ? Copy(item, original) : item);
 			}
 			_model.Save();
 			// Setting the result closes the dialog only after saving has returned.
@@ -182,6 +192,16 @@ namespace UnifiedGUI.FileBrowser.ViewModel
 		}
 
         #endregion
+
+        private static ExtAppItem Copy(ExtAppItem from, ExtAppItem to)
+        {
+            to.Name = from.Name;
+            to.FullPath = from.FullPath;
+            to.WorkingDirectory = from.WorkingDirectory;
+            to.CommandLine = from.CommandLine;
+            to.AllowsMultipleFiles = from.AllowsMultipleFiles;
+            return to;
+        }
 
         /// <summary>
         /// An empty list counts as valid, so OK can save no entries at all.
