@@ -65,6 +65,22 @@ namespace UnifiedGUI.Tests
             return root;
         }
 
+        [Fact]
+        public void AStopBeforeTheRootDesignIsReadReleasesTheLoad()
+        {
+            string file = Path.Combine(TestServices.NewFolder(), "structure.xml");
+            File.WriteAllText(file, SAMPLE.Replace("  <pdn_design", string.Concat(Enumerable.Repeat("<x/>", 2000000)) + "<pdn_design"));
+            var cancelled = new ManualResetEvent(false);
+            var structure = new StructureFile(file, new PSOObject("Pump"), new NameHelper(), new NameHelper(), (s, e) => { if (e.Cancelled) cancelled.Set(); });
+
+            var load = System.Threading.Tasks.Task.Run(() => structure.Load());
+            for (int n = 0; n < 10000 && !cancelled.WaitOne(1); n++)
+            {
+                structure.Stop();
+            }
+            Assert.True(cancelled.WaitOne(0) && load.Wait(5000));
+        }
+
         private static PSOInstance Instance(PSOObject parent, string name)
         {
             return parent.Children.Single(i => i.Name == name);

@@ -638,6 +638,8 @@ namespace UnifiedGUI.TALLANEX.Model
                 else
                 {
                     args.Cancel = true;
+                    // A stop before the root design was read releases Load too.
+                    _rootReady.Set();
                 }
             }
             catch (Exception e)
