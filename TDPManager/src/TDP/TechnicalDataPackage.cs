@@ -148,6 +148,7 @@ namespace TDPManager.TDP
         
         public bool AddDirectory(string directoryName, DateTime modified)
         {
+            // Read before the archive changes, as in AddToPackage.
             var contents = Contents;
             if (!_tdpArchive.AddDirectory(directoryName))
                 return false;

@@ -109,6 +109,7 @@ namespace UnifiedGUI.TDP.Model
 
         public bool AddDirectory(string directoryName, DateTime modified)
         {
+            // Read before the archive changes, as in AddToPackage.
             var contents = Contents;
             if (!_tdpArchive.AddDirectory(directoryName))
                 return false;
